@@ -13,8 +13,8 @@ namespace AlbeRen.AlbeRenConfigSeeder;
 ///                               Default: %APPDATA%\AlbeRen\alberen.db
 ///   --artwork         &lt;path&gt;   Directory for cached artwork files.
 ///                               Default: %APPDATA%\AlbeRen\artwork
-///   --client-id       &lt;string&gt; Steam Web API Client ID.
-///   --client-secret   &lt;string&gt; Steam Web API Client Secret.
+///   --client-id       &lt;string&gt; IGDB (Twitch) Client ID.
+///   --client-secret   &lt;string&gt; IGDB (Twitch) Client Secret.
 ///   --upgrade         &lt;value&gt;  A non-empty value keeps an existing configuration file.
 ///                               (useful for upgrade)
 ///
@@ -123,19 +123,19 @@ internal static class Program
                 Directory.CreateDirectory(options.ArtworkDir);
 
 
-            // JSON keys come from the member names, e.g. Steam.ClientId and Storage.DbPath, so
-            // renaming Options members changes the file's schema.
+            // The keys are the ones the programs read: IGDB:ClientId, IGDB:ClientSecret,
+            // AlbeRen:ShelfDbFile and AlbeRen:ArtworkCacheDir.
             var config = new
             {
-                Steam = new
+                IGDB = new
                 {
                     options.ClientId,
                     options.ClientSecret
                 },
-                Storage = new
+                AlbeRen = new
                 {
-                    options.DbPath,
-                    options.ArtworkDir
+                    ShelfDbFile = options.DbPath,
+                    ArtworkCacheDir = options.ArtworkDir
                 }
             };
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using AlbeRen.AlbeRenServices.Models;
+using IGDB;
 using IGDB.Models;
 using Newtonsoft.Json;
 
@@ -188,23 +189,23 @@ public static class ShelfGameMapper
 
     /// <summary>
     /// Null means the record carried no game type, so the category stays unset; a type string not
-    /// in the table still maps to GameCategory.Unknown. Matching ignores case, so "dlc" and "DLC"
+    /// in the table still maps to GameCategory.Other. Matching ignores case, so "dlc" and "DLC"
     /// both give GameCategory.Dlc.
     /// </summary>
     public static GameCategory? MapGameCategory(string? igdbGameTypeName)
     {
         if (igdbGameTypeName == null) return null;
-        return GameCategoryLookup.TryGetValue(igdbGameTypeName, out var result) ? result : GameCategory.Unknown;
+        return GameCategoryLookup.TryGetValue(igdbGameTypeName, out var result) ? result : GameCategory.Other;
     }
 
     /// <summary>
     /// Same rule as MapGameCategory: null input gives null, an unlisted status gives
-    /// GameReleaseStatus.Unknown, and matching ignores case.
+    /// GameReleaseStatus.Other, and matching ignores case.
     /// </summary>
     public static GameReleaseStatus? MapGameReleaseStatus(string? igdbGameStatusName)
     {
         if (igdbGameStatusName == null) return null;
-        return GameReleaseStatusLookup.TryGetValue(igdbGameStatusName, out var result) ? result : GameReleaseStatus.Unknown;
+        return GameReleaseStatusLookup.TryGetValue(igdbGameStatusName, out var result) ? result : GameReleaseStatus.Other;
     }
 
     /// <summary>

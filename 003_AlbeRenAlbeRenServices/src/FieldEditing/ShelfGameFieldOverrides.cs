@@ -187,13 +187,13 @@ public static class ShelfGameFieldOverrides
     /// <summary>Effective Developer (", "): DeveloperOverride when set, else computed from synced InvolvedCompaniesJson.</summary>
     public static string? GetEffectiveDeveloperDisplay(ShelfGame model)
         => string.IsNullOrWhiteSpace(model.DeveloperOverride)
-            ? ShelfGameMapper.DeserializeCompaniesDisplay(model.InvolvedCompaniesJson, developer: true)
+            ? ShelfGameMapper.DeserializeCompaniesDisplay(model.InvolvedCompaniesJson, developerFilter: true)
             : model.DeveloperOverride;
 
     /// <summary>Effective Publisher (", "): PublisherOverride when set, else computed from synced InvolvedCompaniesJson.</summary>
     public static string? GetEffectivePublisherDisplay(ShelfGame model)
         => string.IsNullOrWhiteSpace(model.PublisherOverride)
-            ? ShelfGameMapper.DeserializeCompaniesDisplay(model.InvolvedCompaniesJson, developer: false)
+            ? ShelfGameMapper.DeserializeCompaniesDisplay(model.InvolvedCompaniesJson, developerFilter: false)
             : model.PublisherOverride;
 
     /// <summary>Effective Genre (the primary single pick) — first segment of GetEffectiveGenresDisplay.</summary>

@@ -79,7 +79,7 @@ public class OwnedPlatform
     /// Defaults to Unknown rather than null so filters and sorts never meet a missing value.
     /// </summary>
     public PlatformCondition       Condition { get; set; } = PlatformCondition.Unknown;
-    public PlatformOwnershipStatus OwnershipStatus { get; set; } = PlatformOwnershipStatus.Unknown;
+    public PlatformOwnershipStatus OwnershipStatus { get; set; } = PlatformOwnershipStatus.Owned;
     /// <summary>
     /// Null means the price is unknown, which is different from zero for a free console.
     /// </summary>

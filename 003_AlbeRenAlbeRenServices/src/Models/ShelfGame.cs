@@ -124,7 +124,7 @@ public class ShelfGame
 
     // ── A. Basic ───────────────────────────────────────────────
 
-    public OwnershipStatus OwnershipStatus { get; set; } = OwnershipStatus.None;
+    public OwnershipStatus OwnershipStatus { get; set; } = OwnershipStatus.Owned;
 
     /// <summary>
     /// Null means the acquisition date is unknown; filter date ranges skip such rows only if the
@@ -158,9 +158,9 @@ public class ShelfGame
     public int? UserRating { get; set; }
 
     /// <summary>
-    /// Defaults to NotPlayed, not Unknown, so a newly added game counts as unplayed.
+    /// Defaults to NotStarted, not Unknown, so a newly added game counts as unplayed.
     /// </summary>
-    public PlayStatus PlayStatus { get; set; } = PlayStatus.NotPlayed;
+    public PlayStatus PlayStatus { get; set; } = PlayStatus.NotStarted;
 
     public string? PersonalNotes { get; set; }
 
