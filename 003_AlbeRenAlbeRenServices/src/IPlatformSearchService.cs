@@ -13,6 +13,6 @@ namespace AlbeRen.AlbeRenServices
         /// </summary>
         Task<IGDB.Models.Platform[]> SearchPlatformsByNameAsync(
             string name, int limit = 10, int offset = 0);
-        Task<IGDB.Models.Platform> SearchPlatformByIdAsync(long id);
+        Task<IGDB.Models.Platform?> SearchPlatformByIdAsync(long id);
     }
 }

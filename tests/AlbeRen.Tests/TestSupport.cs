@@ -10,6 +10,10 @@ namespace AlbeRen.Tests;
 /// </summary>
 internal static class TestSupport
 {
+    // The pair the IGDB stand-in accepts (stubs/IgdbStandIn/data/clients.json).
+    public const string ClientId = "alberen-local-client";
+    public const string ClientSecret = "alberen-local-secret";
+
     public static string NewTempDir()
     {
         var dir = Path.Combine(Path.GetTempPath(), "alberen-tests", Guid.NewGuid().ToString("N"));
