@@ -70,8 +70,8 @@ internal class Program
         Directory.CreateDirectory(appDataPath);
         string appsettingsPath = Path.Combine(appDataPath, "appsettings.json");
         // The artwork cache falls back to an "artwork" folder next to appsettings.json when the
-        // configuration gives none.
-        string artworkCacheDir = AppConfigurationHelper.GetArtworkCacheDir(configuration) ?? Path.Combine(appDataPath, "artwork");
+        // configuration gives none; a relative setting lives in that same folder.
+        string artworkCacheDir = Path.Combine(appDataPath, AppConfigurationHelper.GetArtworkCacheDir(configuration) ?? "artwork");
 
         // ---- Step 1b: Resolve the SQLite database path for persistent shelf data ----
         string dbPath = AppConfigurationHelper.ResolveShelfDbPath(AppConfigurationHelper.GetShelfDbFilePath(configuration));

@@ -61,6 +61,15 @@ internal static class TestSupport
         return (process.ExitCode, output.Result + error.Result);
     }
 
+    /// <summary>
+    /// Runs the built CLI with HOME at home; unless withCredentials is false, the stand-in's
+    /// credentials come from ALBEREN_CLIENT_ID / ALBEREN_CLIENT_SECRET, so nothing is prompted.
+    /// </summary>
+    public static (int ExitCode, string Output) RunCli(string home, string[] args, string stdin = "", bool withCredentials = true)
+        => Run("AlbeRenCLI.dll", home, args, stdin, withCredentials
+            ? new Dictionary<string, string> { ["ALBEREN_CLIENT_ID"] = ClientId, ["ALBEREN_CLIENT_SECRET"] = ClientSecret }
+            : null);
+
     /// <summary>A SQLite file opened and migrated as Program does it.</summary>
     public static async Task<AlbeRenDbContext> OpenDatabaseAsync(string dbPath)
     {

@@ -1,5 +1,4 @@
 using System.CommandLine;
-using AlbeRen.AlbeRenCLI.Options;
 using AlbeRen.AlbeRenServices;
 using AlbeRen.AlbeRenServices.FieldEditing;
 using AlbeRen.AlbeRenServices.Models;
@@ -174,10 +173,9 @@ public static partial class CommandHelper
                 context.ParseResult.GetValueForOption(addCastOption) ?? Array.Empty<string>(),
                 context.ParseResult.GetValueForOption(removeCastOption) ?? Array.Empty<int>(),
                 context.ParseResult.GetValueForOption(clearCastOption));
-            // Arguments are passed positionally in an order that differs from the option
-            // declaration order. Completeness and condition come after edition here, so a new
-            // parameter must be slotted to match the handler's signature, not this list.
-            await HandleShelfEditCommand(shelfService, id, rating, playStatus, notes, mediaType, mediaFormat, loanStatus, ownedPlatformId, setValues, resetValues, ownership, dateAcquired, price, edition, completeness, condition, triviaCast);
+            // Arguments are passed positionally in the handler's parameter order, which differs
+            // from the option declaration order.
+            await ApplyShelfEditsAsync(shelfService, id, rating, setValues, resetValues, triviaCast, playStatus, notes, mediaType, mediaFormat, completeness, condition, loanStatus, ownedPlatformId, ownership, dateAcquired, price, edition);
         });
 
         return editCommand;
@@ -307,13 +305,13 @@ public static partial class CommandHelper
             {
                 // When enabled, the result-number column is added first so the row builder's
                 // leading cell lines up with it.
-                columns.Add(new TableRenderer.Column("#", leftAlign: true, weight: 9));
+                columns.Add(new TableRenderer.Column("#", RightAlign: true, Priority: 9));
             }
-            columns.Add(new TableRenderer.Column("Game ID", leftAlign: true, weight: 9));
-            columns.Add(new TableRenderer.Column("Game Title", leftAlign: false, weight: 8));
-            columns.Add(new TableRenderer.Column("Released On", leftAlign: false, weight: 6));
-            columns.Add(new TableRenderer.Column("Genre", leftAlign: false, weight: 3));
-            columns.Add(new TableRenderer.Column("Platform(s)", leftAlign: false, weight: 5));
+            columns.Add(new TableRenderer.Column("Game ID", RightAlign: true, Priority: 9));
+            columns.Add(new TableRenderer.Column("Game Title", RightAlign: false, Priority: 8));
+            columns.Add(new TableRenderer.Column("Released On", RightAlign: false, Priority: 6));
+            columns.Add(new TableRenderer.Column("Genre", RightAlign: false, Priority: 3));
+            columns.Add(new TableRenderer.Column("Platform(s)", RightAlign: false, Priority: 5));
             IEnumerable<string[]> summaryRows = games.Select((g, i) =>
             {
                 // Passing 0 when numbering is off tells the row builder to leave out the "#" cell.
@@ -351,15 +349,15 @@ public static partial class CommandHelper
         {
             var columns = new List<TableRenderer.Column>
             {
-                new TableRenderer.Column("Shelf ID", leftAlign: true, weight: 9),
-                new TableRenderer.Column("Game Title", leftAlign: false, weight: 8),
-                new TableRenderer.Column("Released On", leftAlign: false, weight: 6),
-                new TableRenderer.Column("Genre", leftAlign: false, weight: 3),
+                new TableRenderer.Column("Shelf ID", RightAlign: true, Priority: 9),
+                new TableRenderer.Column("Game Title", RightAlign: false, Priority: 8),
+                new TableRenderer.Column("Released On", RightAlign: false, Priority: 6),
+                new TableRenderer.Column("Genre", RightAlign: false, Priority: 3),
                 // Shelf summary shows the one platform this copy is owned on.
-                new TableRenderer.Column("Owned On", leftAlign: false, weight: 5),
-                new TableRenderer.Column("Media Type", leftAlign: false, weight: 2),
-                new TableRenderer.Column("Media Format", leftAlign: false, weight: 1),
-                new TableRenderer.Column("Edition", leftAlign: false, weight: 4)
+                new TableRenderer.Column("Owned On", RightAlign: false, Priority: 5),
+                new TableRenderer.Column("Media Type", RightAlign: false, Priority: 2),
+                new TableRenderer.Column("Media Format", RightAlign: false, Priority: 1),
+                new TableRenderer.Column("Edition", RightAlign: false, Priority: 4)
             };
             var summaryRows = games.Select(BuildShelfGameSummaryRow);
             TableRenderer.Write(columns, summaryRows, consoleWidth);

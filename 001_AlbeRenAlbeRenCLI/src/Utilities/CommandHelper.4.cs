@@ -83,7 +83,7 @@ public static partial class CommandHelper
         {
             "release-date" => ShelfSortField.ReleaseDate,
             "date-added" => ShelfSortField.DateAdded,
-            "rating" => ShelfSortField.Rating,
+            "rating" => ShelfSortField.UserRating,
             "genre" => ShelfSortField.Genre,
             "platform" => ShelfSortField.Platform,
             "loan-status" => ShelfSortField.LoanStatus,
@@ -94,7 +94,7 @@ public static partial class CommandHelper
             "condition" => ShelfSortField.Condition,
             "ownership" => ShelfSortField.OwnershipStatus,
             "date-acquired" => ShelfSortField.DateAcquired,
-            "price" => ShelfSortField.Price,
+            "price" => ShelfSortField.PurchasePrice,
             "edition" => ShelfSortField.Edition,
             _ => ShelfSortField.Name
         };
@@ -203,12 +203,10 @@ public static partial class CommandHelper
                 if (show)
                 {
                     var currentPath = helper.GetDbPath();
-                    // A relative stored path is resolved against the application's base directory,
-                    // not the working directory. For example, "shelf.db" becomes
-                    // <BaseDirectory>/shelf.db.
-                    var fullPath = Path.GetFullPath(Path.IsPathRooted(currentPath)
-                        ? currentPath
-                        : Path.Combine(AppContext.BaseDirectory, currentPath));
+                    // A relative stored path is resolved the way the program opens it, under the
+                    // shared app-data folder. For example, "shelf.db" becomes
+                    // <AppData>/AlbeRen/shelf.db.
+                    var fullPath = Path.GetFullPath(AppConfigurationHelper.ResolveShelfDbPath(currentPath));
                     Console.WriteLine($"Current database location: {fullPath}");
                 }
                 else if (!string.IsNullOrEmpty(path))
@@ -223,9 +221,7 @@ public static partial class CommandHelper
                     else
                     {
                         var oldPath = helper.GetDbPath();
-                        var oldFullPath = Path.IsPathRooted(oldPath)
-                            ? oldPath
-                            : Path.Combine(AppContext.BaseDirectory, oldPath);
+                        var oldFullPath = AppConfigurationHelper.ResolveShelfDbPath(oldPath);
 
                         // The copy only happens when migration was asked for and the old file
                         // exists. Otherwise the new path is stored without copying any data.
@@ -233,9 +229,7 @@ public static partial class CommandHelper
                         {
                             try
                             {
-                                var newFullPath = Path.IsPathRooted(expandedPath)
-                                    ? expandedPath
-                                    : Path.Combine(AppContext.BaseDirectory, expandedPath);
+                                var newFullPath = AppConfigurationHelper.ResolveShelfDbPath(expandedPath);
                                 // Copying fails if the target file already exists, so an existing
                                 // database there is never overwritten.
                                 File.Copy(oldFullPath, newFullPath, overwrite: false);
@@ -254,7 +248,7 @@ public static partial class CommandHelper
                         try
                         {
                             // The path is stored as expanded but not made absolute, so a relative
-                            // path is resolved against the base directory again when it is read
+                            // path is resolved under the app-data folder again when it is read
                             // back.
                             helper.SetDbPath(expandedPath);
                             Console.WriteLine($"✓ Database location set to: {expandedPath}");
@@ -593,7 +587,7 @@ public static partial class CommandHelper
             var price = ctx.ParseResult.GetValueForOption(priceOption);
             // A null edition is passed on as it is. The help text says it defaults to 'Standard'.
             var edition = ctx.ParseResult.GetValueForOption(editionOption);
-            await HandlePlatformsAddCommand(platformSearchService, platformManagementService, id, versionId, condition, acquired, firmware, location, notes, coverArtCacheManager, ownership, price, edition);
+            await HandleAddShelfCommand(platformSearchService, platformManagementService, id, condition, acquired, firmware, location, notes, ownership, price, edition, versionId, coverArtCacheManager);
         });
         return command;
     }

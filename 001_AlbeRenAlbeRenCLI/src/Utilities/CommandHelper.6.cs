@@ -7,7 +7,6 @@ using AlbeRen.AlbeRenServices;
 using AlbeRen.AlbeRenServices.Data;
 using AlbeRen.AlbeRenServices.FieldEditing;
 using Microsoft.EntityFrameworkCore;
-using AlbeRen.AlbeRenCLI.Constants;
 using AlbeRen.AlbeRenCLI.Utilities;
 
 namespace AlbeRen.AlbeRenCLI.Utilities;

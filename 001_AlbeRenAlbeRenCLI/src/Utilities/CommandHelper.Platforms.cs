@@ -176,7 +176,7 @@ public static partial class CommandHelper
 
 		Console.WriteLine($"Found {platforms.Count} platform(s):\n");
 
-		// explicitLimit tells the pager whether --limit was typed; per the option help, an
+		// capWhenNotInteractive tells the pager whether --limit was typed; per the option help, an
 		// explicit value caps piped output, while the default page size only sets terminal page
 		// length.
 		Pager.Run(platforms, limit ?? DefaultPageSize, page =>
@@ -199,7 +199,7 @@ public static partial class CommandHelper
 			{
 				DisplayOwnedPlatformsSummary(page.ToList());
 			}
-		}, explicitLimit: limit.HasValue);
+		}, capWhenNotInteractive: limit.HasValue);
 	}
 
     /// <summary>
@@ -292,7 +292,7 @@ public static partial class CommandHelper
             // the edit handler free of null checks.
             string[] setTokens = ctx.ParseResult.GetValueForOption(setOption) ?? Array.Empty<string>();
             string[] resetFields = ctx.ParseResult.GetValueForOption(resetOption) ?? Array.Empty<string>();
-            await HandlePlatformsEditCommand(platformManagementService, id, condition, acquired, firmware, location, notes, setTokens, resetFields, ownership, price, edition);
+            await UpdateOwnedPlatformAsync(platformManagementService, id, setTokens, resetFields, condition, acquired, firmware, location, notes, ownership, price, edition);
         });
 
         return editCommand;
@@ -581,13 +581,13 @@ public static partial class CommandHelper
     {
         var columns = new[]
         {
-            new TableRenderer.Column("ID",           rightAlign: true,  minWidth: 9),
-            new TableRenderer.Column("Name",         rightAlign: false, minWidth: 8),
-            new TableRenderer.Column("Abbreviation", rightAlign: false, minWidth: 4),
-            new TableRenderer.Column("Generation",   rightAlign: true,  minWidth: 3),
-            new TableRenderer.Column("Condition",    rightAlign: false, minWidth: 3),
-            new TableRenderer.Column("Location",     rightAlign: false, minWidth: 2),
-            new TableRenderer.Column("Edition",      rightAlign: false, minWidth: 4)
+            new TableRenderer.Column("ID",           RightAlign: true,  Priority: 9),
+            new TableRenderer.Column("Name",         RightAlign: false, Priority: 8),
+            new TableRenderer.Column("Abbreviation", RightAlign: false, Priority: 4),
+            new TableRenderer.Column("Generation",   RightAlign: true,  Priority: 3),
+            new TableRenderer.Column("Condition",    RightAlign: false, Priority: 3),
+            new TableRenderer.Column("Location",     RightAlign: false, Priority: 2),
+            new TableRenderer.Column("Edition",      RightAlign: false, Priority: 4)
         };
 
         // Abbreviation and generation come through the field-override helpers so user --set values

@@ -123,7 +123,7 @@ namespace AlbeRen.AlbeRenCLI.Utilities
                 var limit = ctx.ParseResult.GetValueForOption(limitOption);
 
                 await HandleSearchCommand(
-                    (searchQuery, limit, offset) => gameSearchService.SearchGameSummariesAsync(searchQuery,limit, offset),
+                    (searchQuery, limit, offset) => gameSearchService.SearchGamesByTitleAsync(searchQuery,limit, offset),
                     query,
                     output,
                     limit,
@@ -162,21 +162,12 @@ namespace AlbeRen.AlbeRenCLI.Utilities
                     Console.WriteLine($"Searching for platform ID {id}...");
                     Console.WriteLine();
 
-                    var idSearchResults = await platformSearchService.SearchPlatformsByIdAsync(id);
-                    
-                    if (!idSearchResults.Any())
-                    {
-                        Console.WriteLine("No results found.");
-                        return;
-                    }
-                    
-                    Console.WriteLine($"Returning {idSearchResults.Length} result(s).");
-                    DisplayResults(idSearchResults, output, GetConsoleWidth());
+                    await HandleSearchPlatformByIdCommand(platformSearchService, id, output);
                     return;
                 }
                 
                 await HandleSearchCommand(
-                    (searchQuery, limit, offset) => platformSearchService.SearchPlatformsAsync(searchQuery, limit, offset),
+                    (searchQuery, limit, offset) => platformSearchService.SearchPlatformsByNameAsync(searchQuery, limit, offset),
                     name,
                     output,
                     limit
@@ -209,7 +200,7 @@ namespace AlbeRen.AlbeRenCLI.Utilities
             shelfGamesCommand.AddCommand(CreateShelfArtworkCommand(shelfService, coverArtCacheManager));
             // Stats appear under shelf games only when a stats service is supplied.
             if (statsService is not null)
-                shelfGamesCommand.AddCommand(AlbeRenCLI.Commands.StatsCommands.StatsCommand.Create(statsService));
+                shelfGamesCommand.AddCommand(StatsCommand.Create(statsService));
             
             command.AddCommand(shelfGamesCommand);
 
@@ -419,11 +410,11 @@ namespace AlbeRen.AlbeRenCLI.Utilities
                 // and overrides are ignored.
                 if (custom)
                 {
-                    await HandleShelfAddCustomCommand(shelfService, name, platform, mediaType, mediaFormat, edition, setOverrides, forceCreate, completeness, condition);
+                    await AddCustomGameAsync(name, platform, mediaType, mediaFormat, completeness, condition, setOverrides, edition, shelfService, forceCreate);
                 }
                 else
                 {
-                    await HandleShelfAddCommand(gameSearchService, shelfService, id, result, platform, mediaType, mediaFormat, sessionState, coverArtCacheManager, edition, completeness, condition);
+                    await AddResultGameToShelf(platform, result, sessionState!, id, gameSearchService, mediaType, mediaFormat, completeness, condition, edition, shelfService, coverArtCacheManager);
                 }
             });
             return addCommand;
