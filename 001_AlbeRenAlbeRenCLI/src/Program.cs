@@ -199,8 +199,11 @@ internal class Program
         else
         {
             // The command's own exit code, or ErrorExitCode from the exception handler, becomes
-            // the process exit code.
-            return await parser.InvokeAsync(args);
+            // the process exit code. Artwork downloads the command started in the background end
+            // first, or the exit would cut them off.
+            int exitCode = await parser.InvokeAsync(args);
+            await coverArtCache.WaitForDownloadsAsync();
+            return exitCode;
         }
     }
 

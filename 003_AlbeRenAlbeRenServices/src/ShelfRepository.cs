@@ -157,7 +157,7 @@ public class ShelfRepository : IShelfRepository
     }
 
     /// <summary>
-    /// Finds an existing item with a matching name, platform, media type and edition.
+    /// Finds an existing item with a matching name, platform and edition but another media type.
     /// </summary>
     public async Task<ShelfGame?> FindPossibleCrossTypeDuplicateAsync(string name, string ownedPlatformName, MediaType mediaType, string edition)
     {
@@ -173,7 +173,7 @@ public class ShelfRepository : IShelfRepository
                 (g.NameOverride != null && g.NameOverride != "" ? g.NameOverride : g.Name) != null &&
                 EF.Functions.Like(g.NameOverride != null && g.NameOverride != "" ? g.NameOverride : g.Name, trimmedName) &&
                 g.OwnedPlatformName != null && EF.Functions.Like(g.OwnedPlatformName, trimmedPlatform) &&
-                g.MediaType == mediaType &&
+                g.MediaType != mediaType &&
                 g.Edition == normalizedEdition);
     }
 

@@ -130,7 +130,7 @@ namespace AlbeRen.AlbeRenServices
                     throw new PossibleDuplicateException(
                         crossType,
                         $"You already have a game named '{game.Name}' on your shelf for the platform '{ownedPlatformName}' " +
-                        $"with media type '{game.MediaType}' and edition '{edition}'.");
+                        $"with media type '{crossType.MediaType}' and edition '{edition}'.");
                 }
             }
 

@@ -70,6 +70,14 @@ internal static class TestSupport
             ? new Dictionary<string, string> { ["ALBEREN_CLIENT_ID"] = ClientId, ["ALBEREN_CLIENT_SECRET"] = ClientSecret }
             : null);
 
+    /// <summary>Runs lines in the CLI's REPL, one process, and returns what it printed.</summary>
+    public static string Repl(string home, params string[] lines)
+        => RunCli(home, [], string.Join("\n", lines) + "\nexit\n").Output;
+
+    /// <summary>The database the CLI keeps under home, opened as Program opens it.</summary>
+    public static Task<AlbeRenDbContext> OpenShelfOfAsync(string home)
+        => OpenDatabaseAsync(Path.Combine(AppDataDir(home), "alberen.db"));
+
     /// <summary>A SQLite file opened and migrated as Program does it.</summary>
     public static async Task<AlbeRenDbContext> OpenDatabaseAsync(string dbPath)
     {
