@@ -193,14 +193,15 @@ internal class Program
         if (wantsRepl)
         {
             await RunReplAsync(parser, sessionState, rootCommand);
+            await coverArtCache.WaitForDownloadsAsync();
             // The REPL always ends with exit code 0, whatever the individual commands returned.
             return 0; // REPL runs until exit, then returns normally.
         }
         else
         {
             // The command's own exit code, or ErrorExitCode from the exception handler, becomes
-            // the process exit code. Artwork downloads the command started in the background end
-            // first, or the exit would cut them off.
+            // the process exit code. Artwork downloads started in the background (here and in the
+            // REPL above) end first, or the exit would cut them off.
             int exitCode = await parser.InvokeAsync(args);
             await coverArtCache.WaitForDownloadsAsync();
             return exitCode;

@@ -33,7 +33,7 @@ public class ImportResult
 /// Writes the whole shelf (games with trivia and cast, owned platforms) to a JSON ShelfBackup and
 /// reads it back. A backup platform matches a stored one by version id, or by platform id when it
 /// has no version (the rule PlatformManagementService adds by); a game matches by the fields of
-/// ShelfRepository's duplicate checks, with its platform id mapped to this database's platform.
+/// ShelfRepository's duplicate checks (its OwnedPlatformId is the IGDB platform id).
 /// </summary>
 public class BackupService : IBackupService
 {
@@ -83,11 +83,8 @@ public class BackupService : IBackupService
         var overwrite = strategy == ImportStrategy.Overwrite;
         var plan = await PlanAsync(inputPath);
         var result = new ImportResult();
-        var platformIds = new Dictionary<long, long>();
-
         foreach (var (item, existing) in plan.Platforms)
         {
-            var backupId = item.Id;
             if (existing == null)
             {
                 item.Id = 0;
@@ -106,12 +103,10 @@ public class BackupService : IBackupService
             {
                 result.PlatformsSkipped++;
             }
-            platformIds[backupId] = (existing ?? item).Id;
         }
 
         foreach (var (item, existing) in plan.Games)
         {
-            item.OwnedPlatformId = MapPlatformId(item.OwnedPlatformId, platformIds);
             item.Trivia.ForEach(t => { t.Id = 0; t.ShelfGameId = 0; });
             item.VoiceActors.ForEach(a => { a.Id = 0; a.ShelfGameId = 0; });
             if (existing == null)
@@ -160,27 +155,22 @@ public class BackupService : IBackupService
                 ? s.IgdbVersionId == p.IgdbVersionId
                 : s.IgdbPlatformId == p.IgdbPlatformId)))
             .ToList();
-        var platformIds = platforms.Where(p => p.Item2 != null).ToDictionary(p => p.p.Id, p => p.Item2!.Id);
-
         var storedGames = await _shelfRepository.GetAllAsync();
         var games = backup.Games
-            .Select(g => (g, storedGames.FirstOrDefault(s => SameGame(s, g, MapPlatformId(g.OwnedPlatformId, platformIds)))))
+            .Select(g => (g, storedGames.FirstOrDefault(s => SameGame(s, g))))
             .ToList();
 
         return new ImportPlan(backup, platforms, games);
     }
 
-    private static long MapPlatformId(long backupId, Dictionary<long, long> platformIds)
-        => platformIds.TryGetValue(backupId, out var id) ? id : backupId;
-
-    private static bool SameGame(ShelfGame stored, ShelfGame item, long ownedPlatformId)
+    private static bool SameGame(ShelfGame stored, ShelfGame item)
     {
         if (stored.MediaType != item.MediaType || stored.Edition != item.Edition || stored.IsCustomGame != item.IsCustomGame)
             return false;
         return item.IsCustomGame
             ? string.Equals(stored.EffectiveName, item.EffectiveName, StringComparison.OrdinalIgnoreCase)
               && string.Equals(stored.OwnedPlatformName, item.OwnedPlatformName, StringComparison.OrdinalIgnoreCase)
-            : stored.IgdbId == item.IgdbId && stored.OwnedPlatformId == ownedPlatformId;
+            : stored.IgdbId == item.IgdbId && stored.OwnedPlatformId == item.OwnedPlatformId;
     }
 
     private static string GameLabel(ShelfGame game) =>

@@ -25,7 +25,7 @@ public class BackupServiceTests
 
     /// <summary>
     /// The source shelf holds two platforms and three games (one custom, one with trivia); the
-    /// target already owns one of the platforms, under another local id, and one of the games on it.
+    /// target already owns one of the platforms, under another local id, and one of the games.
     /// </summary>
     private static async Task<(string BackupFile, Shelf Target)> ExportAndPrepareTargetAsync()
     {
@@ -33,8 +33,8 @@ public class BackupServiceTests
         await source.Platforms.AddPlatformAsync(Platform(4, "Nintendo 64"), notes: "from the backup");
         await source.Platforms.AddPlatformAsync(Platform(7, "PlayStation"));
         var n64 = (await source.Platforms.LoadPlatformsAsync()).Single(p => p.IgdbPlatformId == 4);
-        await source.Games.AddGameToShelfAsync(Game(1026, "The Legend of Zelda: Ocarina of Time"), n64.Id, "Nintendo 64", MediaType.Physical);
-        await source.Games.AddGameToShelfAsync(Game(1074, "Super Mario 64"), n64.Id, "Nintendo 64", MediaType.Physical);
+        await source.Games.AddGameToShelfAsync(Game(1026, "The Legend of Zelda: Ocarina of Time"), 4, "Nintendo 64", MediaType.Physical);
+        await source.Games.AddGameToShelfAsync(Game(1074, "Super Mario 64"), 4, "Nintendo 64", MediaType.Physical);
         var zelda = (await source.Games.LoadShelfAsync()).Single(g => g.IgdbId == 1026);
         zelda.PersonalNotes = "from the backup";
         zelda.Trivia.Add(new GameTrivia { Text = "Z-targeting debuted here." });
@@ -48,7 +48,7 @@ public class BackupServiceTests
         await target.Platforms.AddPlatformAsync(Platform(4, "Nintendo 64"), notes: "kept");
         var targetN64 = (await target.Platforms.LoadPlatformsAsync()).Single(p => p.IgdbPlatformId == 4);
         Assert.NotEqual(n64.Id, targetN64.Id);
-        await target.Games.AddGameToShelfAsync(Game(1026, "The Legend of Zelda: Ocarina of Time"), targetN64.Id, "Nintendo 64", MediaType.Physical);
+        await target.Games.AddGameToShelfAsync(Game(1026, "The Legend of Zelda: Ocarina of Time"), 4, "Nintendo 64", MediaType.Physical);
         var kept = (await target.Games.LoadShelfAsync()).Single();
         kept.PersonalNotes = "kept";
         await target.Games.UpdateGameAsync(kept);
@@ -75,7 +75,7 @@ public class BackupServiceTests
         Assert.Equal("kept", n64.PersonalNotes);
         var games = await target.Games.LoadShelfAsync();
         Assert.Equal("kept", games.Single(g => g.IgdbId == 1026).PersonalNotes);
-        Assert.Equal(n64.Id, games.Single(g => g.IgdbId == 1074).OwnedPlatformId);
+        Assert.Equal(4, games.Single(g => g.IgdbId == 1074).OwnedPlatformId);
         Assert.Contains(games, g => g.IsCustomGame && g.Name == "Homebrew Demo");
     }
 
@@ -93,7 +93,7 @@ public class BackupServiceTests
         Assert.Equal((n64Id, "from the backup"), (n64.Id, n64.PersonalNotes));
         target.Context.ChangeTracker.Clear();
         var zelda = (await target.Games.GetByIdAsync(zeldaId))!;
-        Assert.Equal(("from the backup", n64Id), (zelda.PersonalNotes, zelda.OwnedPlatformId));
+        Assert.Equal("from the backup", zelda.PersonalNotes);
         Assert.Equal("Z-targeting debuted here.", Assert.Single(zelda.Trivia).Text);
         Assert.Equal(3, (await target.Games.LoadShelfAsync()).Count);
     }
