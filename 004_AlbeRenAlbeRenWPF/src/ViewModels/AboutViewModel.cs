@@ -187,7 +187,7 @@ namespace AlbeRen.AlbeRenWPF.ViewModels
             // manifest.
             UpdateState = result.Status switch
             {
-                UpdateCheckStatus.Available when result.Manifest != null => UpdateCheckState.Available,
+                UpdateCheckStatus.UpdateAvailable when result.Manifest != null => UpdateCheckState.Available,
                 UpdateCheckStatus.UpToDate => UpdateCheckState.UpToDate,
                 _ => UpdateCheckState.Failed
             };

@@ -54,16 +54,16 @@ namespace AlbeRen.AlbeRenWPF.ViewModels
             foreach (var platform in platforms) PlatformOptions.Add(platform);
         }
 
-        private MediaType _mediaType = MediaType.PhysicalCopy;
+        private MediaType _mediaType = MediaType.Physical;
         public MediaType MediaType { get => _mediaType; set => SetField(ref _mediaType, value); }
 
-        private MediaFormat _mediaFormat = MediaFormat.PhysicalCassette;
+        private MediaFormat _mediaFormat = MediaFormat.CassetteTape;
         public MediaFormat MediaFormat { get => _mediaFormat; set => SetField(ref _mediaFormat, value); }
 
         private string _edition = "Standard";
         public string Edition { get => _edition; set => SetField(ref _edition, value); }
 
-        private GameCompleteness _completeness = GameCompleteness.Complete;
+        private GameCompleteness _completeness = GameCompleteness.CompleteInBox;
         public GameCompleteness Completeness { get => _completeness; set => SetField(ref _completeness, value); }
 
         private GameCondition _condition = GameCondition.Good;

@@ -1,6 +1,5 @@
 using AlbeRen.AlbeRenServices;
 using AlbeRen.AlbeRenServices.Models;
-using AlbeRen.AlbeRenWPF.Commands;
 using AlbeRen.AlbeRenWPF.ViewModels;
 using Microsoft.Extensions.Configuration;
 using System.Collections.ObjectModel;

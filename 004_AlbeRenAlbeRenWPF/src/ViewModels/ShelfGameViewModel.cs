@@ -838,7 +838,7 @@ namespace AlbeRen.AlbeRenWPF.ViewModels
         // companies filtered to developers/publishers respectively.
         public string Developer
         {
-            get => string.IsNullOrWhiteSpace(Model.DeveloperOverride) ? ShelfGameMapper.DeserializeCompaniesDisplay(Model.InvolvedCompaniesJson, isDeveloper: true) : Model.DeveloperOverride!;
+            get => string.IsNullOrWhiteSpace(Model.DeveloperOverride) ? ShelfGameMapper.DeserializeCompaniesDisplay(Model.InvolvedCompaniesJson, developerFilter: true) : Model.DeveloperOverride!;
             set { Model.DeveloperOverride = value; OnPropertyChanged(nameof(Developer)); OnPropertyChanged(nameof(IsDeveloperOverridden)); }
         }
 
@@ -849,7 +849,7 @@ namespace AlbeRen.AlbeRenWPF.ViewModels
         {
             // The same InvolvedCompaniesJson feeds both Developer and Publisher. Only the
             // isDeveloper flag separates them.
-            get => string.IsNullOrWhiteSpace(Model.PublisherOverride) ? ShelfGameMapper.DeserializeCompaniesDisplay(Model.InvolvedCompaniesJson, isDeveloper: false) : Model.PublisherOverride!;
+            get => string.IsNullOrWhiteSpace(Model.PublisherOverride) ? ShelfGameMapper.DeserializeCompaniesDisplay(Model.InvolvedCompaniesJson, developerFilter: false) : Model.PublisherOverride!;
             set { Model.PublisherOverride = value; OnPropertyChanged(nameof(Publisher)); OnPropertyChanged(nameof(IsPublisherOverridden)); }
         }
 

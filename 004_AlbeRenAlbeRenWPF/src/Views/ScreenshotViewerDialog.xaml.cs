@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
+using System.IO;
 using System.Net.Http;
 
 namespace AlbeRen.AlbeRenWPF.Views;
