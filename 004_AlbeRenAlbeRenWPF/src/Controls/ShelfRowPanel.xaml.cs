@@ -25,7 +25,7 @@ namespace AlbeRen.AlbeRenWPF.Controls
                 nameof(SelectedGame),
                 typeof(ShelfGameViewModel),
                 typeof(ShelfRowPanel),
-                new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+                new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnSelectedGameChanged));
 
         public ShelfRowPanel()
         {
@@ -43,6 +43,10 @@ namespace AlbeRen.AlbeRenWPF.Controls
         {
             // Failures in the animation code are swallowed so a selection change never throws out
             // of the handler.
+            // A click in this row selects its game for the whole shelf; other rows then drop theirs.
+            if (e.AddedItems.Count > 0)
+                SelectedGame = ShelfListBox.SelectedItem as ShelfGameViewModel;
+
             try
             {
                 // Shrink removed items
@@ -275,6 +279,13 @@ namespace AlbeRen.AlbeRenWPF.Controls
         {
             get => (ShelfGameViewModel?)GetValue(SelectedGameProperty);
             set => SetValue(SelectedGameProperty, value);
+        }
+
+        private static void OnSelectedGameChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            // A row that does not hold the selected game clears its own selection.
+            if (d is ShelfRowPanel panel && !panel.ShelfListBox.Items.Contains(e.NewValue))
+                panel.ShelfListBox.UnselectAll();
         }
 
         private static void OnShelfRowChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

@@ -18,7 +18,7 @@ namespace AlbeRen.AlbeRenWPF.ViewModels
 
         public int Count { get; }
 
-        /// <summary>Percentage of the whole chart's sum, 0–100. Used by the doughnut tooltip.</summary>
+        /// <summary>Percentage of the whole chart's sum, as a 0–1 fraction. Used by the doughnut tooltip.</summary>
         public double Percentage { get; }
 
         public Brush Brush { get; }
