@@ -88,6 +88,7 @@ public class CliPlatformsTests
         Assert.Contains("'Colour' is not an editable field.", refused);
         Assert.Contains("'Shape' is not an editable field.", refused);
         Assert.Contains("No fields specified to update.", Platforms(home, "edit", "--id", "1"));
+        Assert.Contains("Invalid condition: Mnt", Platforms(home, "edit", "--id", "1", "-c", "Mnt"));
         Assert.Contains("Platform with ID 8 not found", Platforms(home, "edit", "--id", "8", "-c", "Mint"));
 
         var n64 = Assert.Single(await PlatformsAsync(home));

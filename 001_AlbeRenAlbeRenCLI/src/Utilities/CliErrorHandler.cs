@@ -68,9 +68,10 @@ public static class CliErrorHandler
     /// </summary>
     private static void HandleInvocationException(Exception exception, InvocationContext context, bool? showDetails)
     {
-        // Ctrl+C cancels through OperationCanceledException — let the parser carry on shutting down quietly.
+        // Ctrl+C cancels through OperationCanceledException — shut down quietly, but still as a failure.
         if (exception is OperationCanceledException)
         {
+            context.ExitCode = ErrorExitCode;
             return;
         }
 

@@ -72,10 +72,17 @@ namespace AlbeRen.AlbeRenCLI.Utilities
 
             bool anyChanges = false;
 
-            if (conditionStr != null && Enum.TryParse(conditionStr, true, out PlatformCondition cond))
+            if (conditionStr != null)
             {
-                target.Condition = cond;
-                anyChanges = true;
+                if (Enum.TryParse(conditionStr, true, out PlatformCondition cond))
+                {
+                    target.Condition = cond;
+                    anyChanges = true;
+                }
+                else
+                {
+                    Console.WriteLine($"Invalid condition: {conditionStr}");
+                }
             }
 
             if (acquiredStr != null)

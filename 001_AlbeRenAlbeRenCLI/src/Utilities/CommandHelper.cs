@@ -292,14 +292,15 @@ namespace AlbeRen.AlbeRenCLI.Utilities
                     // prompt offers Next even when the following fetch may come back empty.
                     var hasMore = exhausted ? pageIndex < pages.Count - 1 : true;
                     // When input is not interactive, only the first page is printed and the loop
-                    // ends, so piped output is capped at limit rows.
-                    if (!hasMore || !Pager.Input.IsInteractive) break;
+                    // ends, so piped output is capped at limit rows. A single page with nothing
+                    // after it ends the loop too; a later last page still prompts, to page back.
+                    if ((!hasMore && pageIndex == 0) || !Pager.Input.IsInteractive) break;
 
                     Console.WriteLine();
                     // The total page count is passed only once exhaustion is known; otherwise it
                     // is null. The first flag allows Previous only past page one, and the last
-                    // argument always offers Next.
-                    var action = Pager.Prompt(pageIndex + 1, exhausted ? pages.Count : (int?)null, pageIndex > 0, true);
+                    // offers Next while another page may exist.
+                    var action = Pager.Prompt(pageIndex + 1, exhausted ? pages.Count : (int?)null, pageIndex > 0, hasMore);
                     if (action == PagerAction.Quit) break;
                     // Any action other than Quit or Next is treated as Previous. The index can
                     // only fall below zero if Previous is returned on the first page, which the
