@@ -43,7 +43,7 @@ namespace AlbeRen.AlbeRenServices
             // Results are sorted by name, so callers taking the first hit get the alphabetically
             // first match.
             var query = $"{PlatformFields} " +
-                $"where name ~ \"%{safeName}%\"; " +
+                $"where name ~ *\"{safeName}\"*; " +
                 $"sort name asc; " +
                 $"limit {limit}; " +
                 $"offset {offset};";

@@ -79,10 +79,10 @@ internal static class Apicalypse
 
         if (op == "~")
         {
-            // "%x%" and *"x"* both mean contains; "x"* starts with; *"x" ends with.
+            // *"x"* means contains; "x"* starts with; *"x" ends with; "x" alone is equal (any case).
             var quoted = Regex.Match(raw, "^(\\*?)\"(.*)\"(\\*?)$", RegexOptions.Singleline);
             if (!quoted.Success) throw new FormatException($"~ takes a quoted text: '{raw}'");
-            var pattern = string.Join(".*", quoted.Groups[2].Value.Split('%').Select(Regex.Escape));
+            var pattern = Regex.Escape(quoted.Groups[2].Value);
             pattern = (quoted.Groups[1].Length > 0 ? ".*" : "") + pattern + (quoted.Groups[3].Length > 0 ? ".*" : "");
             var regex = new Regex($"^{pattern}$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
             return record => Leaves(record, field).OfType<string>().Any(regex.IsMatch);

@@ -4,6 +4,7 @@ using AlbeRen.AlbeRenServices.FieldEditing;
 using AlbeRen.AlbeRenServices.Models;
 using IGDB;
 using IGDB.Models;
+using Microsoft.Data.Sqlite;
 
 namespace AlbeRen.Tests;
 
@@ -44,6 +45,29 @@ public class ShelfRulesTests
         Assert.Equal(GameReleaseStatus.Rumored, ShelfGameMapper.FromIgdbGame(await GameAsync(10005), 130, "Nintendo Switch").ReleaseStatus);
         Assert.Equal((GameCategory.Other, GameReleaseStatus.Other), (ShelfGameMapper.MapGameCategory("Season Pass")!.Value, ShelfGameMapper.MapGameReleaseStatus("Unheard of")!.Value));
         Assert.Throws<ArgumentException>(() => ShelfGameMapper.FromCustom(" ", "PC"));
+    }
+
+    [Fact]
+    public async Task Schema_RebuildsAnOriginalLayoutShelf_ThenAddsTheLaterColumnsAndTables()
+    {
+        var dbPath = Path.Combine(TestSupport.NewTempDir(), "old.db");
+        using (var connection = new SqliteConnection($"Data Source={dbPath};Pooling=False"))
+        {
+            connection.Open();
+            using var command = connection.CreateCommand();
+            command.CommandText = "CREATE TABLE ShelfGames (IgdbId INTEGER PRIMARY KEY, Name TEXT, CoverImageId TEXT, Genre TEXT, " +
+                "PlatformsJson TEXT, FirstReleaseDate TEXT, Summary TEXT, IgdbUrl TEXT, DateAdded TEXT NOT NULL, OwnershipStatus TEXT NOT NULL, " +
+                "DateAcquired TEXT, LoanStatus TEXT NOT NULL, LoanedTo TEXT, BorrowedFrom TEXT, DateLoaned TEXT, ExpectedReturnDate TEXT, " +
+                "ReturnedDate TEXT, UserRating INTEGER, PlayStatus TEXT NOT NULL, PersonalNotes TEXT);" +
+                "INSERT INTO ShelfGames (IgdbId, Name, PlatformsJson, DateAdded, OwnershipStatus, LoanStatus, PlayStatus) VALUES " +
+                "(1074, 'Super Mario 64', '[{\"id\":4,\"name\":\"Nintendo 64\"}]', '2020-01-01 00:00:00+00:00', 'Owned', 'None', 'Completed')";
+            command.ExecuteNonQuery();
+        }
+
+        using var context = await TestSupport.OpenDatabaseAsync(dbPath);
+        var game = Assert.Single(await new ShelfRepository(context).GetAllAsync());
+        Assert.Equal(("Super Mario 64", 4L, "Nintendo 64", "Standard"), (game.Name, game.OwnedPlatformId, game.OwnedPlatformName, game.Edition));
+        Assert.Empty(await new PlatformRepository(context).GetAllAsync());
     }
 
     [Fact]

@@ -51,6 +51,8 @@ namespace AlbeRen.AlbeRenServices.Data
                 if (await NeedsMigrationAsync(connection))
                 {
                     await PerformSchemaMigrationAsync(connection);
+                    // The rebuilt table has an Id column, so a second check runs the additive steps.
+                    await NeedsMigrationAsync(connection);
                 }
             }
             finally

@@ -11,11 +11,11 @@ namespace AlbeRen.AlbeRenServices.Theming;
 public readonly record struct BackdropColor(double R, double G, double B)
 {
     /// <summary>
-    /// Parses a CSS-style hex string (<c>#RRGGBB</c> or <c>#RRGGBBAA</c>, the leading # optional,
-    /// case-insensitive); a trailing alpha is accepted and discarded — backdrop colors are always
-    /// opaque. Returns null for anything malformed rather than throwing: the strings arrive from
-    /// the bundled theme catalog and cosmetic spine overrides, and a bad one degrades to the next
-    /// fallback tier instead of surfacing an error.
+    /// Parses a hex string (<c>#RRGGBB</c> or <c>#AARRGGBB</c> as the theme catalog and the colour
+    /// pickers write it, the leading # optional, case-insensitive); a leading alpha is accepted and
+    /// discarded — backdrop colors are always opaque. Returns null for anything malformed rather
+    /// than throwing: the strings arrive from the bundled theme catalog and cosmetic spine
+    /// overrides, and a bad one degrades to the next fallback tier instead of surfacing an error.
     /// </summary>
     public static BackdropColor? FromHex(string? hex)
     {
