@@ -31,6 +31,11 @@ public static class CoverHoverBehavior
             border.MouseEnter += Border_MouseEnter;
             border.MouseLeave += Border_MouseLeave;
         }
+        else
+        {
+            border.MouseEnter -= Border_MouseEnter;
+            border.MouseLeave -= Border_MouseLeave;
+        }
     }
 
     private static void Border_MouseEnter(object sender, MouseEventArgs e)

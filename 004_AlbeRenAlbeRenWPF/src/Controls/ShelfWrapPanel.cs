@@ -131,12 +131,12 @@ namespace AlbeRen.AlbeRenWPF.Controls
 
         protected override Size MeasureOverride(Size availableSize)
         {
-            // At least one item per row even when the width is narrower than one item; 500 px fits
-            // 500/114 = 4 items.
-            var itemsPerRow = Math.Max(1, (int)(availableSize.Width / ItemWidth));
+            // At least one item per row even when the width is narrower than one item; the two
+            // bookends take their width first, so 500 px fits (500 - 32)/114 = 4 items.
+            var itemsPerRow = Math.Max(1, (int)((availableSize.Width - 2 * BookendWidth) / ItemWidth));
             // Shelves fit exactly their row height; the extra shelf lip never extends past the bottom,
             // so the ShelfBackgroundPanel's uninterrupted gradient is never disrupted mid-column.
-            var totalHeight = RowHeight;
+            var totalHeight = 0.0;
 
             var itemsInCurrentRow = 0;
             foreach (UIElement child in InternalChildren)
@@ -145,12 +145,13 @@ namespace AlbeRen.AlbeRenWPF.Controls
                 itemsInCurrentRow++;
                 if (itemsInCurrentRow >= itemsPerRow)
                 {
-                    // Height grows only when a row fills, so 8 items at 4 per row report three row
-                    // heights, one more than they fill.
+                    // Height grows when a row fills, and once more below for a partly filled last
+                    // row, so 8 items at 4 per row report two row heights.
                     totalHeight += RowHeight; // No trailing lip: the next row begins with its own leading lip
                     itemsInCurrentRow = 0;
                 }
             }
+            if (itemsInCurrentRow > 0) totalHeight += RowHeight;
 
             return new Size(availableSize.Width, totalHeight);
         }
@@ -158,7 +159,7 @@ namespace AlbeRen.AlbeRenWPF.Controls
         protected override Size ArrangeOverride(Size finalSize)
         {
             _rows.Clear();
-            var itemsPerRow = Math.Max(1, (int)(finalSize.Width / ItemWidth));
+            var itemsPerRow = Math.Max(1, (int)((finalSize.Width - 2 * BookendWidth) / ItemWidth));
             double x = 0;
             double y = 0;
             int itemsInCurrentRow = 0;

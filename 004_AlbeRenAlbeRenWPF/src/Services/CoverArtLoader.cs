@@ -48,16 +48,15 @@ public class CoverArtLoader
 
         try
         {
-            if (_cache.TryGetValue(coverImageId, out var cached))
-            {
-                var imageUrl = ImageHelper.GetImageUrl(coverImageId, ImageSize.CoverBig, false);
-                // GetImageUrl's result has no scheme, so https: is prepended.
-                var url = "https:" + imageUrl;
-                var bytes = await _http.GetByteArrayAsync(url);
-                var dir = Path.GetDirectoryName(diskCachePath);
-                if (dir != null && !Directory.Exists(dir)) Directory.CreateDirectory(dir);
-                await File.WriteAllBytesAsync(diskCachePath, bytes);
-            }
+            // The memory cache holds only decoded bitmaps, so the file is downloaded whether or
+            // not the search cover was shown.
+            var imageUrl = ImageHelper.GetImageUrl(coverImageId, ImageSize.CoverBig, false);
+            // GetImageUrl's result has no scheme, so https: is prepended.
+            var url = "https:" + imageUrl;
+            var bytes = await _http.GetByteArrayAsync(url);
+            var dir = Path.GetDirectoryName(diskCachePath);
+            if (dir != null && !Directory.Exists(dir)) Directory.CreateDirectory(dir);
+            await File.WriteAllBytesAsync(diskCachePath, bytes);
         }
         catch { }
     }
@@ -70,11 +69,15 @@ public class CoverArtLoader
         // Check and load local custom artwork
         if (vm.UseCustomArtwork && ResolveCustomCoverPath(vm.CustomArtworkPath) is { } localPath)
         {
-            // Custom artwork wins when enabled and its stored path resolves to a real file;
-            // otherwise the IGDB cover is used.
-            var staticImage = LoadBitmapFromPath(localPath);
-            SetImage(vm, staticImage);
-            return;
+            // Custom artwork wins when enabled and its stored path resolves to a real file that
+            // decodes; otherwise the IGDB cover is used.
+            try
+            {
+                var staticImage = LoadBitmapFromPath(localPath);
+                SetImage(vm, staticImage);
+                return;
+            }
+            catch { }
         }
 
         // With no custom file and no IGDB id, the loading flag clears and CoverImage keeps its

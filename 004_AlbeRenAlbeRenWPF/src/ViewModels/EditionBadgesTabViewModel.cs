@@ -71,8 +71,8 @@ namespace AlbeRen.AlbeRenWPF.ViewModels
             get => _selectedEdition;
             set
             {
-                // Loading runs only on a real change, and it is fire-and-forget, so quickly
-                // switching editions can let an earlier lookup finish after a later one.
+                // Loading runs only on a real change, and it is fire-and-forget; an earlier lookup
+                // that finishes after a later one is dropped.
                 if (SetField(ref _selectedEdition, value))
                     _ = LoadSelectedEditionStyleAsync();
             }
@@ -167,7 +167,10 @@ namespace AlbeRen.AlbeRenWPF.ViewModels
                 return;
             }
 
-            var existing = await _service.GetByEditionNameAsync(SelectedEdition);
+            var edition = SelectedEdition;
+            var existing = await _service.GetByEditionNameAsync(edition);
+            // A lookup that a later selection overtook is dropped, so its values never show.
+            if (edition != SelectedEdition) return;
             // Each override falls back on its own, so a saved record with only a label still shows
             // default colours.
             BackgroundHex = existing?.BackgroundColorOverride ?? "#FF6B7580";

@@ -140,7 +140,7 @@ public class MainViewModel : ViewModelBase
             {
                 if (value != null)
                 {
-                    if (_selectedShelfGame != null) { _selectedShelfGame = null; OnPropertyChanged(nameof(SelectedShelfGame)); }
+                    if (_selectedShelfGame != null) { if (IsShelfGameEditMode) CancelShelfGameEditInternal(); _selectedShelfGame = null; OnPropertyChanged(nameof(SelectedShelfGame)); }
                     if (_selectedSearchResult != null) { _selectedSearchResult = null; OnPropertyChanged(nameof(SelectedSearchResult)); }
                     if (_selectedPlatformSearchResult != null) { _selectedPlatformSearchResult = null; OnPropertyChanged(nameof(SelectedPlatformSearchResult)); }
                 }
@@ -265,6 +265,7 @@ public class MainViewModel : ViewModelBase
                 }
                 if (_selectedOwnedPlatform != null)
                 {
+                    if (IsOwnedPlatformEditMode) CancelOwnedPlatformEditInternal();
                     _selectedOwnedPlatform = null;
                     OnPropertyChanged(nameof(SelectedOwnedPlatform));
                 }
@@ -292,6 +293,7 @@ public class MainViewModel : ViewModelBase
                 }
                 if (_selectedOwnedPlatform != null)
                 {
+                    if (IsOwnedPlatformEditMode) CancelOwnedPlatformEditInternal();
                     _selectedOwnedPlatform = null;
                     OnPropertyChanged(nameof(SelectedOwnedPlatform));
                 }
@@ -694,9 +696,9 @@ public class MainViewModel : ViewModelBase
             {
                 if (value != null)
                 {
-                    if (_selectedShelfGame != null) { _selectedShelfGame = null; OnPropertyChanged(nameof(SelectedShelfGame)); }
+                    if (_selectedShelfGame != null) { if (IsShelfGameEditMode) CancelShelfGameEditInternal(); _selectedShelfGame = null; OnPropertyChanged(nameof(SelectedShelfGame)); }
                     if (_selectedSearchResult != null) { _selectedSearchResult = null; OnPropertyChanged(nameof(SelectedSearchResult)); }
-                    if (_selectedOwnedPlatform != null) { _selectedOwnedPlatform = null; OnPropertyChanged(nameof(SelectedOwnedPlatform)); }
+                    if (_selectedOwnedPlatform != null) { if (IsOwnedPlatformEditMode) CancelOwnedPlatformEditInternal(); _selectedOwnedPlatform = null; OnPropertyChanged(nameof(SelectedOwnedPlatform)); }
                 }
                 NotifyAllDetailVisibility();
             }
@@ -729,6 +731,8 @@ public class MainViewModel : ViewModelBase
             {
                 if (_selectedShelfGame != null)
                 {
+                    // A pending game edit is reverted first, while the game is still selected.
+                    if (IsShelfGameEditMode) CancelShelfGameEditInternal();
                     _selectedShelfGame = null;
                     OnPropertyChanged(nameof(SelectedShelfGame));
                 }
@@ -739,6 +743,7 @@ public class MainViewModel : ViewModelBase
                 }
                 if (_selectedOwnedPlatform != null)
                 {
+                    if (IsOwnedPlatformEditMode) CancelOwnedPlatformEditInternal();
                     _selectedOwnedPlatform = null;
                     OnPropertyChanged(nameof(SelectedOwnedPlatform));
                 }
@@ -2108,7 +2113,8 @@ public class MainViewModel : ViewModelBase
 
         // Cancel any existing search
         _searchCancellationTokenSource?.Cancel();
-        _searchCancellationTokenSource = new CancellationTokenSource();
+        var searchCancellation = new CancellationTokenSource();
+        _searchCancellationTokenSource = searchCancellation;
 
         IsBusy = true;
         ClearSearchEmptyState();
@@ -2150,8 +2156,8 @@ public class MainViewModel : ViewModelBase
             }
 
             // Cancellation is detected only after the service call returns. This happens through
-            // ExecuteCancelSearch, which cancels this same source.
-            if (_searchCancellationTokenSource.Token.IsCancellationRequested)
+            // ExecuteCancelSearch or a newer search, which cancel this search's own source.
+            if (searchCancellation.Token.IsCancellationRequested)
             {
                 StatusMessage = "Search cancelled.";
                 SearchResults.Clear();
@@ -2190,10 +2196,13 @@ public class MainViewModel : ViewModelBase
         }
         finally
         {
-            IsBusy = false;
             // The field is cleared on every exit path, so ExecuteCancelSearch does nothing once no
-            // search is in flight.
-            _searchCancellationTokenSource = null;
+            // search is in flight; a search that a newer one replaced leaves it to the newer one.
+            if (_searchCancellationTokenSource == searchCancellation)
+            {
+                IsBusy = false;
+                _searchCancellationTokenSource = null;
+            }
         }
     }
 
@@ -2207,7 +2216,8 @@ public class MainViewModel : ViewModelBase
 
         // Cancel any existing search
         _searchCancellationTokenSource?.Cancel();
-        _searchCancellationTokenSource = new CancellationTokenSource();
+        var searchCancellation = new CancellationTokenSource();
+        _searchCancellationTokenSource = searchCancellation;
 
         IsBusy = true;
         ClearSearchEmptyState();
@@ -2217,7 +2227,7 @@ public class MainViewModel : ViewModelBase
         {
             var results = await _platformSearchService.SearchPlatformsByNameAsync(SearchQuery, 20, 0);
 
-            if (_searchCancellationTokenSource.Token.IsCancellationRequested)
+            if (searchCancellation.Token.IsCancellationRequested)
             {
                 StatusMessage = "Search cancelled.";
                 return;
@@ -2259,8 +2269,11 @@ public class MainViewModel : ViewModelBase
         }
         finally
         {
-            IsBusy = false;
-            _searchCancellationTokenSource = null;
+            if (_searchCancellationTokenSource == searchCancellation)
+            {
+                IsBusy = false;
+                _searchCancellationTokenSource = null;
+            }
         }
     }
 
@@ -2711,8 +2724,9 @@ public class MainViewModel : ViewModelBase
 
     private void ExecuteAddGameOrPlatform()
     {
+        // The platform add runs through its command, so a failure reaches the command's OnError.
         if (IsPlatformViewMode)
-            _ = ExecuteAddPlatformToCollectionAsync();
+            AddPlatformToCollectionCommand.Execute(null);
         else
             ExecuteAddGame();
     }
@@ -3156,7 +3170,7 @@ public class MainViewModel : ViewModelBase
     {
         ResetFilterFields();
         if (_activeShelfNameFilter == null)
-            _ = LoadShelfAsync();
+            RefreshShelfCommand.Execute(null);
         else
             _ = ExecuteApplyFilterAsync();
     }

@@ -582,6 +582,7 @@ namespace AlbeRen.AlbeRenWPF.ViewModels
             {
                 _model.Condition = value;
                 OnPropertyChanged();
+                OnPropertyChanged(nameof(GalleryCaption));
             }
         }
 

@@ -72,8 +72,11 @@ public class PlatformManagerViewModel : ViewModelBase
     private async Task ExecuteSaveChangesAsync()
     {
         // The selection may be cleared between the CanExecute check and execution.
-        if (SelectedPlatform is null) return;
-        await _platformService.UpdatePlatformAsync(SelectedPlatform.Model);
-        StatusMessage = $"Saved '{SelectedPlatform.Name}'";
+        // The platform is held here, so a selection change during the save cannot change what
+        // the status names.
+        var platform = SelectedPlatform;
+        if (platform is null) return;
+        await _platformService.UpdatePlatformAsync(platform.Model);
+        StatusMessage = $"Saved '{platform.Name}'";
     }
 }

@@ -20,7 +20,8 @@ public class PlatformSpineStyleManagerViewModel : ViewModelBase
         get => _selectedPlatform;
         set
         {
-            // Loads only on a real change. The setter does not wait for the load to finish.
+            // Loads only on a real change. The setter does not wait for the load to finish; a load
+            // that a later selection overtook is dropped.
             if (SetField(ref _selectedPlatform, value)) _ = LoadSelectedPlatformStyleAsync();
         }
     }
@@ -124,7 +125,23 @@ public class PlatformSpineStyleManagerViewModel : ViewModelBase
             return;
         }
 
-        var style = await _service.GetByPlatformNameAsync(SelectedPlatform!);
+        var platform = SelectedPlatform!;
+        PlatformSpineStyle? style;
+        try
+        {
+            style = await _service.GetByPlatformNameAsync(platform);
+        }
+        catch (Exception ex)
+        {
+            // A failed lookup blanks the fields, which blocks Save until colours are chosen,
+            // instead of leaving the previous platform's values to be saved under this one.
+            if (platform != SelectedPlatform) return;
+            BackgroundHex = ""; ForegroundHex = ""; Abbreviation = "";
+            StatusMessage = $"Couldn't load the spine style for {platform}: {ex.Message}";
+            return;
+        }
+        // A lookup that a later selection overtook is dropped, so its values never show.
+        if (platform != SelectedPlatform) return;
         // A missing style, or a null field in it, falls back to the same defaults that Reset uses.
         BackgroundHex = style?.BackgroundColorOverride ?? ShelfGameViewModel.ComputeDefaultBackgroundColor(SelectedPlatform!);
         ForegroundHex = style?.ForegroundColorOverride ?? "#FFFFFFFF";

@@ -89,8 +89,7 @@ namespace AlbeRen.AlbeRenWPF.ViewModels
                 if (SetField(ref _selectedPlatform, value))
                 {
                     // The load is fire-and-forget, so a quick second selection can start a second
-                    // load, and an earlier load that finishes last overwrites the fields with the
-                    // wrong platform's values.
+                    // load; an earlier load that finishes last is dropped.
                     _ = LoadSelectedPlatformStyleAsync();
                 }
             }
@@ -112,7 +111,23 @@ namespace AlbeRen.AlbeRenWPF.ViewModels
                 return;
             }
 
-            var existing = await _service.GetByPlatformNameAsync(SelectedPlatform!);
+            var platform = SelectedPlatform!;
+            PlatformSpineStyle? existing;
+            try
+            {
+                existing = await _service.GetByPlatformNameAsync(platform);
+            }
+            catch (Exception ex)
+            {
+                // A failed lookup blanks the fields, which blocks Save until colours are chosen,
+                // instead of leaving the previous platform's values to be saved under this one.
+                if (platform != SelectedPlatform) return;
+                BackgroundHex = ""; ForegroundHex = ""; Abbreviation = "";
+                StatusMessage = $"Couldn't load the spine style for {platform}: {ex.Message}";
+                return;
+            }
+            // A lookup that a later selection overtook is dropped, so its values never show.
+            if (platform != SelectedPlatform) return;
             // Each field falls back on its own, so a saved style with only some overrides still
             // shows defaults for the others.
             BackgroundHex = existing?.BackgroundColorOverride ?? ShelfGameViewModel.ComputeDefaultBackgroundColor(SelectedPlatform!);

@@ -123,6 +123,8 @@ namespace AlbeRen.AlbeRenWPF.ViewModels
             // GetFullPath normalizes segments such as "..", so the dialog shows a canonical
             // absolute path.
             _artworkCacheDir = Path.GetFullPath(resolvedArtworkDir);
+            // OnOkAsync compares against the shown form, so an untouched field is not rewritten.
+            _currentArtworkCacheDir = _artworkCacheDir;
 
             // Initialize commands
             BrowseCommand = new RelayCommand(_ => OnBrowse());

@@ -1044,6 +1044,7 @@ namespace AlbeRen.AlbeRenWPF.ViewModels
         {
             // This list must mirror every property that reads Model. A field left out here keeps
             // showing its old value after the model changes elsewhere.
+            OnPropertyChanged(nameof(Genre));
             OnPropertyChanged(nameof(AllGenres));
             OnPropertyChanged(nameof(IsAllGenresOverridden));
             OnPropertyChanged(nameof(Developer));

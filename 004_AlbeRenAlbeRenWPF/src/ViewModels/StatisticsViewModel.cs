@@ -205,7 +205,10 @@ public class StatisticsViewModel : ViewModelBase
     // Reloads only the Top Rated list.
     private async Task LoadTopRatedAsync()
     {
-        var topRated = await _statsService.GetTopRatedGamesAsync(TopRatedCount);
+        var count = TopRatedCount;
+        var topRated = await _statsService.GetTopRatedGamesAsync(count);
+        // A query for a size that has since changed is dropped; the newer one fills the list.
+        if (count != TopRatedCount) return;
 
         // Cleared only after the query returns, so the old list stays visible while it runs.
         TopRatedGames.Clear();

@@ -33,6 +33,8 @@ public partial class ScreenshotViewerDialog : Window
         // discarded instead of overwriting the newer one.
         int requestedIndex = _currentIndex;
         ScreenshotImage.Source = null;
+        // Reset, as an earlier failure replaced the text.
+        LoadingText.Text = "Loading...";
         LoadingText.Visibility = Visibility.Visible;
         CounterText.Text = $"{_currentIndex + 1} / {_imageIds.Count}";
 
