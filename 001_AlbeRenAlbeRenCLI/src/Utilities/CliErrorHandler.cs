@@ -68,7 +68,7 @@ public static class CliErrorHandler
     /// </summary>
     private static void HandleInvocationException(Exception exception, InvocationContext context, bool? showDetails)
     {
-        // Ctrl+C cancels through OperationCanceledException — shut down quietly, but still as a failure.
+        // A cancelled operation, such as a timed-out request, ends quietly, but still as a failure.
         if (exception is OperationCanceledException)
         {
             context.ExitCode = ErrorExitCode;
