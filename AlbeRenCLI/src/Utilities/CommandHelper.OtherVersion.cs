@@ -2,8 +2,8 @@
 // AlbeRenCLI.csproj): they were written against an API that exists nowhere in this code base
 // (ShelfGameFactory, ShelfGameFieldEditor, GameEnumNames, GameEnumParser, GameEdition,
 // SessionState.Cache, IShelfService.AddToShelfAsync/AddCustomGameAsync). The commands call the
-// current-API handlers instead: AddResultGameToShelf and AddCustomGameAsync (CommandHelper.7.cs)
-// and ApplyShelfEditsAsync (CommandHelper.8.cs).
+// current-API handlers instead: AddResultGameToShelf and AddCustomGameAsync (CommandHelper.PlatformEditAndGameAdd.cs)
+// and ApplyShelfEditsAsync (CommandHelper.ShelfEdit.cs).
 using AlbeRen.AlbeRenApp;
 using AlbeRen.AlbeRenCLI;
 using AlbeRen.AlbeRenServices;
