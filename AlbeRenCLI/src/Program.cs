@@ -50,7 +50,7 @@ internal class Program
 
     private static async Task<int> RunAsync(string[] args)
     {
-        // ---- Step 1: Read IGDB credentials from the configuration ----
+        // ---- Read IGDB credentials from the configuration ----
         IConfiguration? configuration = AppConfigurationHelper.BuildConfiguration();
         // A null configuration ends startup with exit code 1 before any file or database is
         // touched.
@@ -73,7 +73,7 @@ internal class Program
         // configuration gives none; a relative setting lives in that same folder.
         string artworkCacheDir = Path.Combine(appDataPath, AppConfigurationHelper.GetArtworkCacheDir(configuration) ?? "artwork");
 
-        // ---- Step 1b: Resolve the SQLite database path for persistent shelf data ----
+        // ---- Resolve the SQLite database path for persistent shelf data ----
         string dbPath = AppConfigurationHelper.ResolveShelfDbPath(AppConfigurationHelper.GetShelfDbFilePath(configuration));
 
         // First run: write a default appsettings.json with the current values.
@@ -138,7 +138,7 @@ internal class Program
             Console.WriteLine();
         }
         
-        // ---- Step 1c: Register all commands ----
+        // ---- Register all commands ----
         IGDBClient igdbClient = new IGDBClient(clientId, clientSecret);
         GameSearchService gameSearchService = new GameSearchService(igdbClient);
         PlatformSearchService platformSearchService = new PlatformSearchService(igdbClient);
@@ -177,7 +177,7 @@ internal class Program
         StatsService statsService = new StatsService(shelfService);
         CommandHelper.RegisterCommands(rootCommand, gameSearchService, shelfService,platformSearchService, platformManagementService, sessionState, appsettingsPath, coverArtCache, backupService, statsService);
 
-        // ---- Step 2: Parse and execute command-line arguments ----
+        // ---- Parse and execute command-line arguments ----
         // No arguments means the user invoked the program directly,
         // so we drop into the interactive session.
         // Otherwise, a single .exe invocation does one job and exits.

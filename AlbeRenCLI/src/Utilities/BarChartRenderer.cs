@@ -1,3 +1,5 @@
+using System.Text;
+
 using AlbeRen.AlbeRenServices.Models;
 
 namespace AlbeRen.AlbeRenCLI.Utilities;
@@ -23,35 +25,34 @@ public static class BarChartRenderer
 
     public static string Render(string title, IReadOnlyList<ChartCount> counts, int consoleWidth)
     {
-        System.Text.StringBuilder txt = new System.Text.StringBuilder();
-        txt.AppendLine(title);
+        StringBuilder chart = new StringBuilder();
+        chart.AppendLine(title);
 
         if (counts.Count == 0)
         {
-            txt.AppendLine(Indent + "(no data)");
-            return txt.ToString();
+            chart.AppendLine(Indent + "(no data)");
+            return chart.ToString();
         }
 
-        int maxLine = Math.Max(1, consoleWidth - 1);
+        int maxLineWidth = Math.Max(1, consoleWidth - 1);
         int total   = counts.Sum(c => c.Count);
         int maxCount = counts.Max(c => c.Count);
-        string[] perParts  = counts.Select(c => FormatPercent(c.Count, total)).ToArray();
+        string[] percentTexts = counts.Select(c => FormatPercent(c.Count, total)).ToArray();
 
         // Width of everything except the label and the bars: indent, gaps and the count/percent tail.
         int maxCountLen = counts.Max(c => c.Count.ToString().Length);
-        int maxPerLen = perParts.Max(p => p.Length);
-        // The "2 +" covers the two parentheses around the percentage; width before the label and
-        // bars is the indent, gaps and count/percent tail.
-        int barsStart = Indent.Length + ColumnGap + (2 + maxCountLen + ColumnGap + maxPerLen);
+        int maxPercentLen = percentTexts.Max(p => p.Length);
+        // The indent, the gap after the label, and the gaps before the count and the percentage.
+        int fixedWidth = Indent.Length + ColumnGap + (ColumnGap + maxCountLen + ColumnGap + maxPercentLen);
 
         // Bar width: whatever the console allows after label + gaps + counts, clamped to [MinBarWidth, MaxBarWidth].
         int maxLabelLen = Math.Max(MinLabelWidth, counts.Max(c => c.Label.Length));
         // Bars are kept between 4 and 60 wide even if the line then exceeds the console width; the
         // label column absorbs the excess below.
-        int maxBarFit = Math.Clamp(maxLine - barsStart - maxLabelLen, MinBarWidth, MaxBarWidth);
+        int barWidth = Math.Clamp(maxLineWidth - fixedWidth - maxLabelLen, MinBarWidth, MaxBarWidth);
 
         // If the line is still too long, trim the label column.
-        int overflow = barsStart + maxLabelLen + maxBarFit - maxLine;
+        int overflow = fixedWidth + maxLabelLen + barWidth - maxLineWidth;
         if (overflow > 0)
         {
             maxLabelLen = Math.Max(MinLabelWidth, maxLabelLen - overflow);
@@ -59,31 +60,31 @@ public static class BarChartRenderer
 
         for (int i = 0; i < counts.Count; i++)
         {
-            ChartCount it = counts[i];
+            ChartCount entry = counts[i];
 
             // Bars scale to the largest count: with maxCount 77, a count of 42 and width 43 gives
             // 42/77*43 = 23.45, rounded to 23.
-            int bars = maxCount == 0 ? 0 : (int)Math.Round((double)it.Count / maxCount * maxBarFit, MidpointRounding.AwayFromZero);
+            int bars = maxCount == 0 ? 0 : (int)Math.Round((double)entry.Count / maxCount * barWidth, MidpointRounding.AwayFromZero);
             // Any non-zero count gets at least one bar, so small entries stay visible.
-            if (it.Count > 0 && bars == 0) bars = 1;
+            if (entry.Count > 0 && bars == 0) bars = 1;
 
-            string first = TableRenderer.Truncate(it.Label, maxLabelLen).PadRight(maxLabelLen);
+            string label = TableRenderer.Truncate(entry.Label, maxLabelLen).PadRight(maxLabelLen);
 
-            System.Text.StringBuilder second = new System.Text.StringBuilder();
-            second.Append(Indent);
-            second.Append(first);
-            second.Append(new string(' ', ColumnGap));
-            second.Append(new string(BarChar, bars).PadRight(maxBarFit));
-            second.Append(new string(' ', ColumnGap));
-            second.Append(it.Count.ToString().PadRight(maxCountLen));
-            second.Append(new string(' ', ColumnGap));
-            second.Append(perParts[i]);
+            StringBuilder line = new StringBuilder();
+            line.Append(Indent);
+            line.Append(label);
+            line.Append(new string(' ', ColumnGap));
+            line.Append(new string(BarChar, bars).PadRight(barWidth));
+            line.Append(new string(' ', ColumnGap));
+            line.Append(entry.Count.ToString().PadRight(maxCountLen));
+            line.Append(new string(' ', ColumnGap));
+            line.Append(percentTexts[i]);
 
             // Trailing padding is removed so short lines carry no spaces to the console edge.
-            txt.AppendLine(second.ToString().TrimEnd());
+            chart.AppendLine(line.ToString().TrimEnd());
         }
 
-        return txt.ToString();
+        return chart.ToString();
     }
 
     private static string FormatPercent(int count, int total)

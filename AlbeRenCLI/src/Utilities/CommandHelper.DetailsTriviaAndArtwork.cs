@@ -12,20 +12,20 @@ namespace AlbeRen.AlbeRenCLI.Utilities
     /// <summary>
     /// Displays game details in a formatted view only.
     /// </summary>
-    private static void DisplayGameDetails(IGDB.Models.Game game)
+    private static void DisplayGameDetails(Game game)
     {
       // The release date is formatted as yyyy-MM-dd, or N/A when IGDB gives none.
-      string cover =
+      string releaseDate =
         game.FirstReleaseDate.HasValue
           ? game.FirstReleaseDate.Value.ToString("yyyy-MM-dd")
           : "N/A";
-      string? image =
+      string? coverImageId =
         game.Cover?.Value?.ImageId;
       // "https:" is prepended to the URL from ImageHelper to form the link printed for the cover,
       // and N/A is used when there is no image ID.
       string artwork =
-        !string.IsNullOrEmpty(image)
-          ? "https:" + ImageHelper.GetImageUrl(image, ImageSize.CoverBig, false)
+        !string.IsNullOrEmpty(coverImageId)
+          ? "https:" + ImageHelper.GetImageUrl(coverImageId, ImageSize.CoverBig, false)
           : "N/A";
       string platforms =
         BuildPlatformsString(game.Platforms?.Values);
@@ -86,7 +86,7 @@ namespace AlbeRen.AlbeRenCLI.Utilities
 
       Console.WriteLine($"{"Game ID",-20} : {game.Id}");
       Console.WriteLine($"{"Name",-20} : {game.Name}");
-      Console.WriteLine($"{"Released On",-20} : {cover}");
+      Console.WriteLine($"{"Released On",-20} : {releaseDate}");
       Console.WriteLine($"{"Artwork link",-20} : {artwork}");
       Console.WriteLine($"{"Genres",-20} : {(string.IsNullOrEmpty(genres) ? "N/A" : genres)}");
       Console.WriteLine($"{"Platform(s)",-20} : {platforms}");
@@ -217,8 +217,8 @@ namespace AlbeRen.AlbeRenCLI.Utilities
     /// </summary>
     public static void DisplayPlatformDetails(Platform platform)
     {
-      var images = platform.PlatformLogo?.Value?.ImageId;
-      var logo = !string.IsNullOrEmpty(images) ? "https:" + ImageHelper.GetImageUrl(images, ImageSize.CoverBig, false) : "N/A";
+      var logoImageId = platform.PlatformLogo?.Value?.ImageId;
+      var logo = !string.IsNullOrEmpty(logoImageId) ? "https:" + ImageHelper.GetImageUrl(logoImageId, ImageSize.CoverBig, false) : "N/A";
 
       string? summary = platform.Summary;
       // A blank platform summary falls back to the first non-blank version summary, in stored

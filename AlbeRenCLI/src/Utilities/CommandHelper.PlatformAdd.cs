@@ -7,14 +7,13 @@ using AlbeRen.AlbeRenServices;
 using AlbeRen.AlbeRenServices.Data;
 using AlbeRen.AlbeRenServices.FieldEditing;
 using Microsoft.EntityFrameworkCore;
-using AlbeRen.AlbeRenCLI.Utilities;
 
 namespace AlbeRen.AlbeRenCLI.Utilities;
 
 public static partial class CommandHelper
 {
     /// <summary>Display helper for platform creation/update output.</summary>
-    private static void DisplayOwnedPlatformDetails(OwnedPlatform platform, AlbeRen.AlbeRenServices.CoverArtCacheManager? coverArtCacheManager = null)
+    private static void DisplayOwnedPlatformDetails(OwnedPlatform platform, CoverArtCacheManager? coverArtCacheManager = null)
     {
         // The cache manager decides between the custom logo and the IGDB logo when present.
         // Without it, or when it resolves to null, the IGDB medium logo URL is built from
@@ -65,7 +64,7 @@ public static partial class CommandHelper
                                 AddCast.Length > 0 || RemoveCast.Length > 0 || ClearCast;
     }
 
-    public static async Task HandleAddShelfCommand(
+    public static async Task HandlePlatformsAddCommand(
         IPlatformSearchService platformSearchService,
         IPlatformManagementService platformManagementService,
         long id,

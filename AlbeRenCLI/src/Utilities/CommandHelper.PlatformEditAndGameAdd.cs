@@ -176,7 +176,7 @@ namespace AlbeRen.AlbeRenCLI.Utilities
         }
 
         /// <summary>
-        /// The <c>add shelved --id N</c> / <c>add shelved --result N</c> body -- <c>--id</c> fetches a catalog
+        /// The <c>shelf games add --id N</c> / <c>shelf games add --result N</c> body -- <c>--id</c> fetches a catalog
         /// <see cref="Game"/> itself via <c>GameSearchService.SearchGameByIdAsync</c>; <c>--result</c> uses the
         /// last <c>search games</c> result set in the session instead.
         /// </summary>
@@ -373,7 +373,7 @@ namespace AlbeRen.AlbeRenCLI.Utilities
         }
 
         /// <summary>
-        /// The <c>add shelved --custom</c> body -- a game entered by hand (no catalog entry), built with
+        /// The <c>shelf games add --custom</c> body -- a game entered by hand (no catalog entry), built with
         /// <see cref="ShelfGameMapper.FromCustom"/>. Every flag and <c>--set</c> token is validated before anything
         /// is saved; <c>--force</c> adds the game even when it looks like a duplicate.
         /// </summary>

@@ -3,7 +3,6 @@ using System.CommandLine.NamingConventionBinder;
 using AlbeRen.AlbeRenServices;
 using AlbeRen.AlbeRenServices.FieldEditing;
 using AlbeRen.AlbeRenServices.Models;
-using PlatformCondition = AlbeRen.AlbeRenServices.Models.PlatformCondition;
 
 namespace AlbeRen.AlbeRenCLI.Utilities;
 
@@ -596,11 +595,11 @@ public static partial class CommandHelper
         {
             p.Id.ToString(),
             DisplayName(p),
-            AlbeRen.AlbeRenServices.FieldEditing.OwnedPlatformFieldOverrides.GetEffectiveAbbreviation(p) ?? "",
-            AlbeRen.AlbeRenServices.FieldEditing.OwnedPlatformFieldOverrides.GetEffectiveGeneration(p)?.ToString() ?? "",
+            OwnedPlatformFieldOverrides.GetEffectiveAbbreviation(p) ?? "",
+            OwnedPlatformFieldOverrides.GetEffectiveGeneration(p)?.ToString() ?? "",
             p.Condition.ToString(),
             p.StorageLocation ?? "",
-            p.Edition?.ToString()
+            p.Edition
         });
 
         TableRenderer.Write(columns, rows, GetConsoleWidth());

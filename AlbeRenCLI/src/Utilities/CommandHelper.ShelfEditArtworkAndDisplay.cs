@@ -387,7 +387,7 @@ public static partial class CommandHelper
 
         // Edition may be null and is passed through as null rather than a placeholder, so the
         // table renderer receives a null cell.
-        return new[] { game.Id.ToString(), game.EffectiveName ?? "", releaseDate, game.Genre ?? "N/A", game.OwnedPlatformName ?? "Unknown", game.MediaType.ToString(), mediaFormat, game.Edition?.ToString() };
+        return new[] { game.Id.ToString(), game.EffectiveName ?? "", releaseDate, game.Genre ?? "N/A", game.OwnedPlatformName ?? "Unknown", game.MediaType.ToString(), mediaFormat, game.Edition };
     }
 
     private static void DisplayShelfGameDetails(ShelfGame game, CoverArtCacheManager? coverArtCacheManager = null)
@@ -456,7 +456,7 @@ public static partial class CommandHelper
         Console.WriteLine($"{"Date Acquired",-20} : {(game.DateAcquired.HasValue ? game.DateAcquired.Value.ToString("yyyy-MM-dd") : "N/A")}");
         // The price is formatted with "C" under the current culture, so the currency symbol and
         // separators follow the machine's settings.
-        Console.WriteLine($"{"Purchase Price",-20} : {(game.PurchasePrice.HasValue ? ((decimal)game.PurchasePrice).ToString("C") : "N/A")}");
+        Console.WriteLine($"{"Purchase Price",-20} : {(game.PurchasePrice.HasValue ? game.PurchasePrice.Value.ToString("C") : "N/A")}");
         Console.WriteLine($"{"Edition",-20} : {game.Edition}");
         Console.WriteLine($"{"Screenshots",-20} : {screenshotCount} available");
         // Each video tuple's first item is used as the YouTube video id in the watch URL.

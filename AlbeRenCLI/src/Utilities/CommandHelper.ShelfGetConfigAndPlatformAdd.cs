@@ -143,12 +143,9 @@ public static partial class CommandHelper
             SortDescending = sortDescending
         };
 
-        // Both branches make the same call, so filtering, sorting and paging are always left to
-        // GetFilteredAsync; HasFilters only matters further down, to choose between the "no
-        // matches" and "empty shelf" messages.
-        var games = filter.HasFilters
-            ? await shelfService.GetFilteredAsync(filter)
-            : await shelfService.GetFilteredAsync(filter);
+        // Filtering, sorting and paging are always left to GetFilteredAsync; HasFilters only
+        // matters further down, to choose between the "no matches" and "empty shelf" messages.
+        var games = await shelfService.GetFilteredAsync(filter);
 
         // A null result from the service is treated as an empty list, so the emptiness checks
         // below never see null.
@@ -587,7 +584,7 @@ public static partial class CommandHelper
             var price = ctx.ParseResult.GetValueForOption(priceOption);
             // A null edition is passed on as it is. The help text says it defaults to 'Standard'.
             var edition = ctx.ParseResult.GetValueForOption(editionOption);
-            await HandleAddShelfCommand(platformSearchService, platformManagementService, id, condition, acquired, firmware, location, notes, ownership, price, edition, versionId, coverArtCacheManager);
+            await HandlePlatformsAddCommand(platformSearchService, platformManagementService, id, condition, acquired, firmware, location, notes, ownership, price, edition, versionId, coverArtCacheManager);
         });
         return command;
     }

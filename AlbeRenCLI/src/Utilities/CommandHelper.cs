@@ -221,7 +221,7 @@ namespace AlbeRen.AlbeRenCLI.Utilities
             int limit = DefaultPageSize,
             SessionState? sessionState = null)
         {
-            // Validate search criteria before hitting the network (Issue #63).
+            // Validate search criteria before hitting the network.
             if (string.IsNullOrEmpty(query))
             {
                 Console.WriteLine("Please provide a search query.");

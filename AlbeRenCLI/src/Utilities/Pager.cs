@@ -10,7 +10,7 @@ namespace AlbeRen.AlbeRenCLI.Utilities;
 /// </summary>
 public interface IPagerInput
 {
-    /// <summary>True when an interactive terminal is attached; false for a redirect/pipe. Gates the paged ShowMore verbs.</summary>
+    /// <summary>True when an interactive terminal is attached; false for a redirect/pipe. Gates the key prompt.</summary>
     bool IsInteractive { get; }
 
     ConsoleKeyInfo ReadKey();
@@ -41,7 +41,7 @@ public static class Pager
     /// Renders <paramref name="items"/> one page at a time. <paramref name="renderPage"/> receives that page's slice.
     /// A redirected/piped session — or any non-interactive input, e.g. a piped REPL — dumps everything with no prompt,
     /// since keystrokes would come from the pipe, not a person. When <paramref name="capWhenNotInteractive"/> is set
-    /// (the paged ShowMore verbs), that non-interactive dump is capped at a page and reports how much was shown
+    /// (an explicit <c>--limit</c> on the paged list commands), that non-interactive dump is capped at a page and reports how much was shown
     /// instead of dumping the whole result.
     /// </summary>
     public static void Run<T>(IReadOnlyList<T> items, int pageSize, Action<T[]> renderPage, bool capWhenNotInteractive = false)

@@ -27,7 +27,7 @@ public sealed record ReplAreaResolution(ReplAreaAction Action, IReadOnlyList<str
 /// <summary>
 /// How the REPL's selected area — the "cd into a section" style — turns typed lines into commands.
 /// Selecting <c>shelf</c> changes the prompt, takes <c>..</c>/<c>/</c> as navigation, and makes
-/// <c>available</c> mean <c>shelf available</c> without spelling <c>shelf</c> every time.
+/// <c>games</c> mean <c>shelf games</c> without spelling <c>shelf</c> every time.
 /// </summary>
 public static class ReplAreas
 {

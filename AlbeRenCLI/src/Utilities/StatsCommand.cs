@@ -46,7 +46,7 @@ public static class StatsCommand
 
     /// <summary>Every accepted <c>--category</c> value, in display order.</summary>
     public static IReadOnlyList<string> CategoryNames { get; } =
-        ["all", .. BarCategories.Select(c => c.Key), TopRatedCategory];
+        [AllCategories, .. BarCategories.Select(c => c.Key), TopRatedCategory];
 
     public static Command Create(IStatsService statsService)
     {
