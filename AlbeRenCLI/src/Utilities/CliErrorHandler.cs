@@ -20,7 +20,7 @@ public static class CliErrorHandler
     public const int ErrorExitCode = 1;
 
     /// <summary>Logger used by the CLI (alberen-cli.log).</summary>
-    public static ErrorLogger Logger { get; set; } = new ErrorLogger("alberen-cli.log");
+    public static ErrorLogger Logger { get; set; } = new ErrorLogger(ErrorLogger.CliLogFileName);
 
     /// <summary>
     /// Logs the failure and returns the user-facing message. Details are shown if showDetails is set,
