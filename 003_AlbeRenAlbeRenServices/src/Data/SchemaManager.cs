@@ -135,7 +135,7 @@ namespace AlbeRen.AlbeRenServices.Data
                 }
                 if (!columns.Contains("IgdbRating"))
                 {
-                    await AddPhaseBGameColumnsAsync(connection);
+                    await AddGameMetadataColumnsAsync(connection);
                 }
                 if (!columns.Contains("MediaFormat"))
                 {
@@ -191,7 +191,7 @@ namespace AlbeRen.AlbeRenServices.Data
                 await EnsureOwnedPlatformOwnershipColumnsAsync(connection);
                 await EnsureOwnedPlatformVersionColumnsAsync(connection);
                 await EnsureOwnedPlatformFieldOverrideColumnsAsync(connection);
-                await EnsureOwnedPlatformPhaseBColumnsAsync(connection);
+                await EnsureOwnedPlatformMetadataColumnsAsync(connection);
                 await EnsureOwnedPlatformEditionColumnAsync(connection);
                 await EnsureOwnedPlatformConsolePhotoColumnsAsync(connection);
                 await EnsurePlatformSpineStylesTableAsync(connection);
@@ -275,10 +275,10 @@ namespace AlbeRen.AlbeRenServices.Data
         }
 
         /// <summary>
-        /// Adds the Phase B game-detail columns (text and rating columns with their overrides)
+        /// Adds the further game-metadata columns (text and rating columns with their overrides)
         /// to ShelfGames if they don't already exist.
         /// </summary>
-        private static async Task AddPhaseBGameColumnsAsync(DbConnection connection)
+        private static async Task AddGameMetadataColumnsAsync(DbConnection connection)
         {
             string[] textColumns =
             {
@@ -880,10 +880,10 @@ CREATE UNIQUE INDEX IX_OwnedPlatforms_IgdbVersionId
         }
 
         /// <summary>
-        /// Adds the Phase B platform-detail columns to OwnedPlatforms if they don't already
+        /// Adds the further platform-metadata columns to OwnedPlatforms if they don't already
         /// exist — idempotent, no row rebuild needed.
         /// </summary>
-        private static async Task EnsureOwnedPlatformPhaseBColumnsAsync(DbConnection connection)
+        private static async Task EnsureOwnedPlatformMetadataColumnsAsync(DbConnection connection)
         {
             var checkCommand = connection.CreateCommand();
             checkCommand.CommandText = "SELECT name FROM sqlite_master WHERE type='table' AND name='OwnedPlatforms'";

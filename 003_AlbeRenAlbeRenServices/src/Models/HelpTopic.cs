@@ -23,8 +23,8 @@ public class HelpTopic
     public string SourceFileName { get; init; } = string.Empty;
 
     /// <summary>
-    /// Child topics displayed as an expandable branch under this one (issue #10's second example:
-    /// General Help &gt; What is TV Click? &gt; How to use TV Click). Empty for leaf topics.
+    /// Child topics displayed as an expandable branch under this one (e.g. General Help &gt;
+    /// What is TV Click? &gt; How to use TV Click). Empty for leaf topics.
     /// </summary>
     public List<HelpTopic> Children { get; init; } = new();
 }

@@ -16,7 +16,7 @@ public class OwnedPlatform
     /// </summary>
     public long Id { get; set; }
 
-    // ── E. Identity ────────────────────────────────────────────
+    // ── Identity ────────────────────────────────────────────
 
     public long   IgdbPlatformId { get; set; }
     /// <summary>
@@ -32,7 +32,7 @@ public class OwnedPlatform
     public string PlatformName   { get; set; } = default!;
     public string? Abbreviation  { get; set; }
 
-    // ── F. Metadata ────────────────────────────────────────────
+    // ── Metadata ────────────────────────────────────────────
 
     public string? AlternativeName { get; set; }
     public int?    Generation      { get; set; }
@@ -72,7 +72,7 @@ public class OwnedPlatform
 
     public string Edition { get; set; } = "Standard";
 
-    // ── A. Basic ───────────────────────────────────────────────
+    // ── Basic ───────────────────────────────────────────────
 
     public DateTimeOffset? AcquisitionDate   { get; set; }
     /// <summary>
@@ -85,19 +85,19 @@ public class OwnedPlatform
     /// </summary>
     public decimal? PurchasePrice { get; set; }
 
-    // ── B. Capability ──────────────────────────────────────────
+    // ── Capability ──────────────────────────────────────────
 
     public string? FirmwareVersion { get; set; }
 
-    // ── E. Storage ─────────────────────────────────────────────
+    // ── Storage ─────────────────────────────────────────────
 
     public string? StorageLocation { get; set; }
 
-    // ── H. Personal ────────────────────────────────────────────
+    // ── Personal ────────────────────────────────────────────
 
     public string? PersonalNotes { get; set; }
 
-    // ── I. App-specific metadata ───────────────────────────────
+    // ── App-specific metadata ───────────────────────────────
 
     public DateTimeOffset DateAdded { get; set; }
 
@@ -114,7 +114,7 @@ public class OwnedPlatform
     public string? ConsolePhotoPath { get; set; }
     public bool    UseConsolePhoto  { get; set; }
 
-    // ── J. User overrides (metadata) ───────────────────────────
+    // ── User overrides (metadata) ───────────────────────────
 
     public string?            AbbreviationOverride      { get; set; }
     public string?            AlternativeNameOverride   { get; set; }

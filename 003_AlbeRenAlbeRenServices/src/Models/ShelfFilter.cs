@@ -20,7 +20,7 @@ public class ShelfFilter
     public int? ReleaseYearFrom { get; set; }
     public int? ReleaseYearTo { get; set; }
 
-    // ── A. Basic ───────────────────────────────────────────────
+    // ── Basic ───────────────────────────────────────────────
 
     public OwnershipStatus? OwnershipStatus { get; set; }
     /// <summary>
@@ -38,7 +38,7 @@ public class ShelfFilter
     /// </summary>
     public string? NotesContains { get; set; }
 
-    // ── C. Physical ────────────────────────────────────────────
+    // ── Physical ────────────────────────────────────────────
 
     /// <summary>Physical / Digital / Unknown.</summary>
     public MediaType? MediaType { get; set; }
@@ -52,7 +52,7 @@ public class ShelfFilter
     /// <summary>New / Used / Refurbished.</summary>
     public GameCondition? Condition { get; set; }
 
-    // ── D. Purchase ────────────────────────────────────────────
+    // ── Purchase ────────────────────────────────────────────
 
     /// <summary>Minimum purchase price (inclusive). Null = no lower bound.</summary>
     public decimal? MinPrice { get; set; }
@@ -66,7 +66,7 @@ public class ShelfFilter
     /// <summary>Latest acquisition date (inclusive).</summary>
     public DateTimeOffset? DateAcquiredTo { get; set; }
 
-    // ── K. Edition ─────────────────────────────────────────────
+    // ── Edition ─────────────────────────────────────────────
 
     /// <summary>Filter by edition name (case-insensitive). Null = any edition.</summary>
     public string? Edition { get; set; }

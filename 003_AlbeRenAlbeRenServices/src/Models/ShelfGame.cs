@@ -7,7 +7,7 @@ namespace AlbeRen.AlbeRenServices.Models;
 /// <summary>
 /// Represents a game that lives on the user's shelf.
 /// Identifying data (title, cover, genre, platforms) is copied from
-/// <see cref="GameData"/> so the shelf is self-contained.
+/// the IGDB game record so the shelf is self-contained.
 /// Ownership data is manually entered by the user.
 /// </summary>
 public class ShelfGame
@@ -31,7 +31,7 @@ public class ShelfGame
     /// <summary>The owned platform name copied for display.</summary>
     public string? OwnedPlatformName { get; set; }
 
-    // ── C. Physical ───────────────────────────────────────────
+    // ── Physical ───────────────────────────────────────────
 
     public MediaType MediaType { get; set; } = MediaType.Unknown;
 
@@ -78,12 +78,12 @@ public class ShelfGame
     public string? SimilarGamesJson { get; set; }
     public string? ReleaseDatesJson { get; set; }
 
-    // ── IGDB metadata (new in v9) ──────────────────────────────
+    // ── More IGDB metadata ──────────────────────────────
 
-    /// <summary>IGDB community rating (0–100), read-only copy from GameData.</summary>
+    /// <summary>IGDB community rating (0–100), read-only copy from IGDB.</summary>
     public double? IgdbRating { get; set; }
 
-    /// <summary>IGDB aggregated critic rating (0–100), read-only copy from GameData.</summary>
+    /// <summary>IGDB aggregated critic rating (0–100), read-only copy from IGDB.</summary>
     public double? AggregatedRating { get; set; }
 
     /// <summary>IGDB content category (MainGame, Expansion, Dlc, Port, …).</summary>
@@ -110,7 +110,7 @@ public class ShelfGame
     /// <summary>JSON-serialised <c>string[]</c> of multiplayer summary strings derived from <see cref="GameModesJson"/>.</summary>
     public string? MultiplayerModesJson { get; set; }
 
-    /// <summary>Plain-text age rating summaries (e.g. "Everyone (ESRB)", "PEGI 12"). Read-only mirror of <see cref="GameData.AgeRatingsJson"/>.</summary>
+    /// <summary>Plain-text age rating summaries (e.g. "Everyone (ESRB)", "PEGI 12").</summary>
     public string? AgeRatingsJson { get; set; }
 
     /// <summary>JSON-serialised <c>string[]</c> of related game display names (non-Expansion/Dlc/Port links).</summary>
@@ -122,7 +122,7 @@ public class ShelfGame
     /// <summary>True when the user manually entered the game instead of matching IGDB.</summary>
     public bool IsCustomGame { get; set; }
 
-    // ── A. Basic ───────────────────────────────────────────────
+    // ── Basic ───────────────────────────────────────────────
 
     public OwnershipStatus OwnershipStatus { get; set; } = OwnershipStatus.Owned;
 
@@ -135,7 +135,7 @@ public class ShelfGame
     /// <summary>What the user paid, in the deployment's currency. Null = unknown.</summary>
     public decimal? PurchasePrice { get; set; }
 
-    // ── B. Loaned To / Borrowed From ───────────────────────────
+    // ── Loaned To / Borrowed From ───────────────────────────
 
     public LoanStatus LoanStatus { get; set; } = LoanStatus.None;
 
@@ -152,7 +152,7 @@ public class ShelfGame
     public DateTimeOffset? ExpectedReturnDate { get; set; }
     public DateTimeOffset? ReturnedDate { get; set; }
 
-    // ── F. Personal ────────────────────────────────────────────
+    // ── Personal ────────────────────────────────────────────
 
     /// <summary>1–5 stars. Null = unrated.</summary>
     public int? UserRating { get; set; }
@@ -164,7 +164,7 @@ public class ShelfGame
 
     public string? PersonalNotes { get; set; }
 
-    // ── G. User overrides ──────────────────────────────────────
+    // ── User overrides ──────────────────────────────────────
 
     /// <summary>User-uploaded cover image path, relative to the cover art cache dir.</summary>
     public string? CustomArtworkPath { get; set; }
@@ -187,7 +187,7 @@ public class ShelfGame
     /// </summary>
     public DateTimeOffset? FirstReleaseDateOverride { get; set; }
 
-    // ── D. Overrides for new metadata fields (v9) ──────────────
+    // ── Overrides for the further metadata fields ──────────────
 
     public string? ThemesOverride { get; set; }
 
@@ -210,7 +210,7 @@ public class ShelfGame
     /// Null = use <see cref="Name"/>.</summary>
     public string? NameOverride { get; set; }
 
-    // ── G. User Override Fields (Collection & Classification) ──────
+    // ── User Override Fields (Collection & Classification) ──────
 
     /// <summary>Display title: <see cref="NameOverride"/> when set,
     /// otherwise <see cref="Name"/>.</summary>
@@ -274,11 +274,11 @@ public class ShelfGame
         Condition = GameCondition.Unknown;
     }
 
-    // ── N. Edition ─────────────────────────────────────────────
+    // ── Edition ─────────────────────────────────────────────
 
     public string Edition { get; set; } = "Standard";
 
-    // ── O. Trivia & Cast ────────────────────────────────────────
+    // ── Trivia & Cast ────────────────────────────────────────
 
     public List<GameTrivia> Trivia { get; set; } = new();
     /// <summary>

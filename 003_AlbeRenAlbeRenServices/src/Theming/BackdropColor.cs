@@ -4,9 +4,9 @@ namespace AlbeRen.AlbeRenServices.Theming;
 
 /// <summary>
 /// An immutable sRGB color in the 0–1 range per channel. The AlbeRenServices assembly is
-/// deliberately UI-framework-free (see instructions.md §Utilities), so this hand-rolled color is
-/// the Avalonia-free currency the platform-backdrop derivation and its tests work in —
-/// the UI converts the chosen colors to an Avalonia <c>Color</c> at the binding edge.
+/// deliberately UI-framework-free, so this hand-rolled color is
+/// the WPF-free currency the platform-backdrop derivation and its tests work in —
+/// the UI converts the chosen colors to a WPF <c>Color</c> at the binding edge.
 /// </summary>
 public readonly record struct BackdropColor(double R, double G, double B)
 {
@@ -68,7 +68,7 @@ public readonly record struct BackdropColor(double R, double G, double B)
     /// <summary>Blend toward black — the darkest stop of the field gradient.</summary>
     public BackdropColor Darkened(double amount) => MixedWith(new BackdropColor(0, 0, 0), amount);
 
-    /// <summary>The channel as the 0–255 byte the UI builds its Avalonia Color from.</summary>
+    /// <summary>The channel as the 0–255 byte the UI builds its WPF Color from.</summary>
     public byte RByte => ToByte(R);
 
     /// <inheritdoc cref="RByte"/>

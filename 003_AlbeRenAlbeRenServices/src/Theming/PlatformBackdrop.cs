@@ -2,7 +2,7 @@ namespace AlbeRen.AlbeRenServices.Theming;
 
 /// <summary>
 /// The resolved backdrop for one platform's directory — the colors the UI fills its lightbox with.
-/// Three colors sharing one hue family (the "muted, tonal version" the #35 design calls for), so
+/// Three colors sharing one hue family (the "muted, tonal version" the design calls for), so
 /// the backdrop culled from a logo reads as shelving, not wallpaper: the lightbox recedes a step
 /// from the amber keyline rim and below the cream card it frames.
 /// </summary>

@@ -4,8 +4,7 @@ using AlbeRen.AlbeRenServices.Models;
 namespace AlbeRen.AlbeRenServices.Theming;
 
 /// <summary>
-/// The one place the platform-directory lightbox's colors are chosen — the fallback chain from
-/// the #35 design (<c>screen-platform.html</c>'s house-treatment note): a per-user spine
+/// The one place the platform-directory lightbox's colors are chosen — the fallback chain: a per-user spine
 /// override wins outright, then a color culled from the platform's own logo artwork, then the
 /// bundled theme palette entry, and finally the default theme's own stock pairing — which
 /// always resolves, so <see cref="Resolve"/> has no failure path and the lightbox is never blank.
@@ -19,7 +18,7 @@ public static class PlatformBackdropResolver
     private static readonly PlatformThemeService Theme = new();
 
     /// <summary>
-    /// Resolves the four-tier fallback chain. <paramref name="platformName"/> is the shelf/TGDB
+    /// Resolves the four-tier fallback chain. <paramref name="platformName"/> is the shelf/IGDB
     /// name looked up through <see cref="PlatformThemeService.GetPalette"/>.
     /// <para>
     /// <paramref name="spineOverride"/>'s <see cref="PlatformSpineStyle.BackgroundColorOverride"/>,

@@ -1,15 +1,15 @@
 namespace AlbeRen.AlbeRenServices.Theming
 {
     /// <summary>
-    /// Describes which layer of the three-tier backdrop resolution produced the active image.
+    /// Describes which layer of the four-tier backdrop resolution produced the active colors.
     /// </summary>
     public enum PlatformBackdropSource
     {
         /// <summary>Layer 1 — user-assigned per-platform backdrop style override stored in the spine style database.</summary>
         SpineOverride,
-        /// <summary>Layer 2 — user-sourced photograph from the local photo collection corpus.</summary>
+        /// <summary>Layer 2 — a color sampled from the platform's own logo artwork.</summary>
         Photo,
-        /// <summary>Layer 3 — project-packaged catalog resource embedded in the application binary.</summary>
+        /// <summary>Layer 3 — the bundled theme palette entry for the platform.</summary>
         Catalog,
         /// <summary>System default theme — no platform-specific source was available or enabled.</summary>
         DefaultTheme

@@ -4,14 +4,14 @@ namespace AlbeRen.AlbeRenServices.Theming;
 
 /// <summary>
 /// Pure color-channel reduction over platform logo artwork — no decoder, no image library (the
-/// UI does the decoding via Avalonia's already-referenced codecs and hands over raw RGBA bytes),
+/// UI does the decoding via WPF's already-referenced codecs and hands over raw RGBA bytes),
 /// so this is unit-testable with plain byte buffers and lives where the rest of the AlbeRen
-/// color logic does (see instructions.md §Utilities).
+/// color logic does.
 /// </summary>
 public static class PlatformImagePixels
 {
     /// <summary>
-    /// The one color to lift a platform directory's lightbox from (#11/#35): quantizes every pixel
+    /// The one color to lift a platform directory's lightbox from: quantizes every pixel
     /// to a 4-bits-per-channel bucket (so anti-aliasing and JPEG noise pool together rather than
     /// fragmenting), votes each bucket by how many pixels it holds weighted by its saturation, and
     /// returns the winning bucket's mean color — chroma, not population alone, decides. Real marks
@@ -60,7 +60,7 @@ public static class PlatformImagePixels
 
         // Chroma-weighted vote: a vivid color's vote counts (0.3 + 1.4 × its own saturation) times
         // its raw pixel count, so a fraction of a vivid logo's mass reliably beats a chrome-heavy
-        // majority — the empirical live-shelf tuning ADR-0019 records.
+        // majority — an empirical live-shelf tuning.
         BackdropColor? best = null;
         double bestScore = -1;
         foreach (var (count, sumR, sumG, sumB) in buckets.Values)

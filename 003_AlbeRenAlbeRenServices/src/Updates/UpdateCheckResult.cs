@@ -1,9 +1,8 @@
 namespace AlbeRen.AlbeRenServices.Updates;
 
 /// <summary>
-/// The outcome of an update check (see GitHub issue #19). Three disjoint states, held in one
-/// record so a caller can never read a field that doesn't apply to its status — mirroring the
-/// discriminated-result shape of <see cref="TgdbMatchResult"/>.
+/// The outcome of an update check. Three disjoint states, held in one record so a caller can
+/// never read a field that doesn't apply to its status.
 /// </summary>
 /// <param name="Status">Whether a newer version is published.</param>
 /// <param name="LatestVersion">

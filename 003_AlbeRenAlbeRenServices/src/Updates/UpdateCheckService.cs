@@ -4,8 +4,8 @@ using System.Text.Json;
 namespace AlbeRen.AlbeRenServices.Updates;
 
 /// <summary>
-/// Fetches the published release manifest and decides whether it's newer than the running build
-/// (see GitHub issue #19). Never throws for an expected failure — every reachability / shape
+/// Fetches the published release manifest and decides whether it's newer than the running build.
+/// Never throws for an expected failure — every reachability / shape
 /// problem comes back as <see cref="UpdateCheckResult.Failed"/> so the caller can show a status
 /// line without wrapping a try/catch of its own.
 /// </summary>

@@ -3,7 +3,7 @@ using System.Text.Json.Serialization;
 namespace AlbeRen.AlbeRenServices.Updates;
 
 /// <summary>
-/// One downloadable installer for the manifest's version (#19 — each platform has its own
+/// One downloadable installer for the manifest's version (each platform has its own
 /// installer; the running build only ever surfaces the one matching the host OS).
 /// </summary>
 public sealed class UpdateArtifact
@@ -22,12 +22,12 @@ public sealed class UpdateArtifact
 }
 
 /// <summary>
-/// The contract of the <c>manifest.json</c> the maintainer publishes to Cloudflare R2 (#19). The
+/// The contract of the <c>manifest.json</c> the maintainer publishes to Cloudflare R2. The
 /// running build fetches it to decide whether an update is available and what to show in the
 /// prompt window. Field names are the snake_case keys the maintainer agreed to with the downloads
 /// site, so deserialisation needs explicit <see cref="JsonPropertyNameAttribute"/> mappings.
 /// Lives here (pure, dependency-free) so the comparison and JSON shape are unit-testable without
-/// the UI project being able to reference Avalonia in tests.
+/// the UI project being able to reference WPF in tests.
 /// </summary>
 public sealed class UpdateManifest
 {

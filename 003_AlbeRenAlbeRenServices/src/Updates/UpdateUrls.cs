@@ -1,7 +1,7 @@
 namespace AlbeRen.AlbeRenServices.Updates;
 
 /// <summary>
-/// Endpoints for the self-hosted auto-update publish (#19). The manifest is fetched client-side
+/// Endpoints for the self-hosted auto-update publish. The manifest is fetched client-side
 /// from public R2 — no Worker, no signing layer; download integrity is verified by comparing the
 /// downloaded file's SHA-256 to the manifest's per-artifact digest after the fact.
 /// </summary>
@@ -19,7 +19,7 @@ public static class UpdateUrls
 
     /// <summary>
     /// Manifest of the latest released version. The app fetches this on "Check for updates…"
-    /// (per-launch background checks were dropped, issue #32, because R2 egress was ~$100/month).
+    /// (per-launch background checks were dropped because R2 egress was ~$100/month).
     /// </summary>
     public const string LatestManifestUrl = R2PublicBaseUrl + "/releases/latest/manifest.json";
 
