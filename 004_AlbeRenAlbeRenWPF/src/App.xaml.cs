@@ -279,7 +279,7 @@ public partial class App : Application
     private void RegisterUnhandledExceptionHandlers()
     {
         UnhandledExceptionHandler.Current = new UnhandledExceptionHandler(
-            new ErrorLogger("alberen-windows.log"),
+            new ErrorLogger(ErrorLogger.WindowsLogFileName),
             showError: (message, title) => MessageBox.Show(message, title, MessageBoxButton.OK, MessageBoxImage.Error),
             showDetails: FriendlyErrorMessage.ShouldShowDetails());
 

@@ -79,7 +79,7 @@ public sealed class UnhandledExceptionHandler
     /// no message.
     /// </summary>
     public static UnhandledExceptionHandler Current { get; set; } = new(
-        new ErrorLogger("alberen-windows.log", null),
+        new ErrorLogger(ErrorLogger.WindowsLogFileName, null),
         showError: (_, _) => { },
         showDetails: FriendlyErrorMessage.ShouldShowDetails());
 }

@@ -1844,7 +1844,7 @@ public class MainViewModel : ViewModelBase
         // A parameter that is not a long becomes 0, which ExecuteViewTopRatedGameAsync will not
         // match to any shelf game.
         ViewTopRatedGameCommand = new AsyncRelayCommand(param =>
-            ExecuteViewTopRatedGameAsync((long)(param as long? ?? 0)));
+            ExecuteViewTopRatedGameAsync(param as long? ?? 0));
         Statistics.GetCategory(StatCategoryKind.TopRated).ItemCommand = ViewTopRatedGameCommand;
 
         // The initial loads start from the constructor without being awaited. Callers that need
